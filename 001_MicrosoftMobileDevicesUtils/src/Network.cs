@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Microsoft.WindowsCE.Win32API;
 namespace Microsoft.MobileDevices.Utils
 {
+    using Win32 = Microsoft.WindowsCE.Win32API.Win32;
     public class Network
     {
         /// <summary>

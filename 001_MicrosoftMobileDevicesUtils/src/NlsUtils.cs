@@ -10,17 +10,4 @@ namespace Microsoft.MobileDevices.Utils
         BoundaryCharacter,
         DoubleByteSpace
     }
-
-    /// <summary>
-    /// The values are set explicitly, so reordering the members leaves their numbers unchanged.
-    /// </summary>
-    public enum TestScenario
-    {
-        General = 0,
-        Filename = 1,
-        Network = 2,
-        ConvertRoundTrip = 3,
-        WhitespaceProcessing = 4,
-        TextDisplay = 5
-    }
 }

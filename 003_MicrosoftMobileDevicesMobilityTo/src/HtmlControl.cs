@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Xml;
 using Microsoft.MobileDevices.Utils;
 using Microsoft.WindowsCE.Logging;
+using GlobalLogger = Microsoft.WindowsCE.Logging.GlobalLogger;
 
 namespace Microsoft.MobileDevices.MobilityToolKit
 {

@@ -8,6 +8,7 @@ using Microsoft.MobileDevices.Utils;
 
 namespace Microsoft.MobileDevices.MobilityToolKit
 {
+	using Win32 = Microsoft.WindowsCE.Win32API.Win32;
 
 	/// <summary>
 	/// Provides an object implementation of the virtually accessed ListView.

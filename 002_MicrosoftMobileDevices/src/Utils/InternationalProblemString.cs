@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Xml;
 using Microsoft.WindowsCE.Logging;
-using Microsoft.WindowsCE.Utils.DeviceInformation;
+using static Microsoft.WindowsCE.Utils.DeviceInformation;
 
 namespace Microsoft.MobileDevices.Utils
 {

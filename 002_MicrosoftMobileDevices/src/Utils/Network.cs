@@ -5,6 +5,7 @@ using Microsoft.WindowsCE.Win32API;
 
 namespace Microsoft.MobileDevices.Utils
 {
+    using Win32 = Microsoft.WindowsCE.Win32API.Win32;
     public class Network
     {
         public static string MountNetworkShare(string fullUncPath, string localNetworkDirName, string userName, string password)

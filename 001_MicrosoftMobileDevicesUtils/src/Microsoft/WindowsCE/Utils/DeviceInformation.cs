@@ -8,6 +8,7 @@ using Microsoft.MobileDevices.Utils;
 namespace Microsoft.WindowsCE.Utils
 
 {
+	using Win32 = Microsoft.WindowsCE.Win32API.Win32;
 	/// <summary>
 	/// Process-wide holder of device facts; each string property is read once from native calls and
 	/// cached in a field, so later reads never hit the device again.

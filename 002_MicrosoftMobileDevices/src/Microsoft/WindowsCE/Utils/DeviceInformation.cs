@@ -6,6 +6,7 @@ using Microsoft.WindowsCE.Win32API;
 
 namespace Microsoft.WindowsCE.Utils
 {
+    using Win32 = Microsoft.WindowsCE.Win32API.Win32;
     /// <summary>
     /// This class is intendded to hold device-specific information not available
     /// from standard .Net interfaces.
