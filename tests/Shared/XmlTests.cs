@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Xml;
+using Microsoft.MobileDevices.Utils;
+using Microsoft.MobileDevices.Utils.Xml;
+using Xunit;
+
+namespace Microsoft.MobileDevices.Tests
+{
+    public class Settings
+    {
+        public int Count;
+        public string Name;
+        public DayOfWeek Day;
+        public int[] Values;
+        [System.Xml.Serialization.XmlIgnore]
+        public string Hidden;
+        public bool Enabled { get; set; }
+    }
+
+    public class XmlHelperTests
+    {
+        private static Settings Sample()
+        {
+            return new Settings { Count = 3, Name = "probe", Day = DayOfWeek.Friday, Values = new[] { 4, 5 }, Hidden = "no", Enabled = true };
+        }
+
+        [Fact]
+        public void SerializesAndDeserializesThroughFilesAndNodes()
+        {
+            Assert.Equal("<Settings><Count>3</Count><Name>probe</Name><Day>Friday</Day><Values><int32>4</int32><int32>5</int32></Values><Enabled>True</Enabled></Settings>",
+                XmlHelper.Serialize(Sample()));
+
+            using (TempFolder folder = new TempFolder())
+            {
+                string file = Path.Combine(folder.Path, "settings.xml");
+                XmlHelper.Serialize(file, Sample());
+                Settings read = (Settings)XmlHelper.Deserialize(typeof(Settings), file);
+                Assert.Equal(3, read.Count);
+                Assert.Equal("probe", read.Name);
+                Assert.Equal(DayOfWeek.Friday, read.Day);
+                Assert.Equal(new[] { 4, 5 }, read.Values);
+                Assert.True(read.Enabled);
+                Assert.Null(read.Hidden);
+
+                // An element with a File attribute is read from that file instead.
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml("<!-- linked --><Settings File=\"" + file + "\"/>");
+                Assert.Equal("probe", ((Settings)XmlHelper.Deserialize(typeof(Settings), doc.FirstChild)).Name);
+            }
+
+            XmlDocument owner = new XmlDocument();
+            XmlNode node = XmlHelper.Serialize(owner, Sample());
+            Assert.Equal(DayOfWeek.Friday, ((Settings)XmlHelper.Deserialize(typeof(Settings), node)).Day);
+        }
+
+        [Fact]
+        public void StringToEnumFindsNamesOnly()
+        {
+            Assert.Equal(DayOfWeek.Saturday, XmlHelper.StringToEnum(typeof(DayOfWeek), "Saturday"));
+            Assert.Throws<ArgumentException>(() => XmlHelper.StringToEnum(typeof(DayOfWeek), "Someday"));
+            Assert.Throws<ArgumentException>(() => XmlHelper.Serialize(new System.Collections.ArrayList()));
+        }
+    }
+
+    public class XmlDocumentExTests
+    {
+        [Fact]
+        public void BuildsReadsSavesAndCompares()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                XmlDocumentEx doc = new XmlDocumentEx(Path.Combine(folder.Path, "doc.xml"));
+                XmlNode root = doc.CreateRoot("tests");
+                XmlNode first = doc.AddNodeToRoot("test", "alpha");
+                doc.AddAttribute(first, "id", 1);
+                XmlNode second = doc.AddNode(root, "test");
+                doc.AddAttribute(second, "id", 2);
+                doc.AddNode(second, "step", "one");
+                doc.AddNode(root, "summary", "done");
+                Assert.Throws<InvalidOperationException>(() => doc.AppendNode("second-root"));
+
+                Assert.Equal("1", doc.GetAttribute(first, "id"));
+                XmlDocument filter = new XmlDocument();
+                filter.LoadXml("<f key=\"2\"/>");
+                XmlElement[] found = doc.GetElementsByAttributes(null, "test", filter.DocumentElement.Attributes);
+                Assert.Single(found);
+                Assert.Same(second, found[0]);
+                Assert.True(doc.AttributesMatch(first.Attributes, first.Attributes));
+                Assert.False(doc.AttributesMatch(first.Attributes, second.Attributes));
+
+                doc.Save();
+                XmlDocumentEx copy = new XmlDocumentEx();
+                copy.FileName = doc.FileName;
+                copy.Load();
+                Assert.True(doc.ContentsEquals(copy));
+
+                XmlDocumentEx reordered = new XmlDocumentEx();
+                reordered.LoadXml("<tests><summary>done</summary><test id=\"2\"><step>one</step></test><test id=\"1\">alpha</test></tests>");
+                Assert.False(doc.ContentsEquals(reordered));
+                Assert.True(doc.ContentsEqualsUsingNodeComparison(reordered));
+                reordered.DocumentElement.AppendChild(reordered.CreateElement("extra"));
+                Assert.False(doc.ContentsEquals(reordered, true));
+
+                XmlNode serialized = doc.Serialize(new Settings { Count = 7 });
+                Assert.Equal("<Settings><Count>7</Count><Name></Name><Day>Sunday</Day><Values></Values><Hidden></Hidden><Enabled>False</Enabled></Settings>", serialized.OuterXml);
+            }
+        }
+    }
+
+    public class TimerTests
+    {
+        [Fact]
+        public void StopWatchMeasuresRunsAndRefusesMisuse()
+        {
+            StopWatch watch = new StopWatch();
+            Assert.Throws<InvalidOperationException>(() => watch.Stop());
+            watch.Start(TimeSpan.FromMilliseconds(40));
+            Assert.Throws<InvalidOperationException>(() => watch.Start());
+            Assert.False(watch.Finished());
+            System.Threading.Thread.Sleep(60);
+            Assert.True(watch.Finished());
+            watch.Stop();
+            TimeSpan elapsed = watch.Elapsed;
+            Assert.InRange(elapsed.TotalMilliseconds, 50, 5000);
+            Assert.Equal(elapsed, watch.Elapsed);
+            Assert.Equal("time elapsed = " + elapsed, watch.ToString());
+            watch.Reset();
+            Assert.Equal(TimeSpan.Zero, watch.Elapsed);
+        }
+
+        [Fact]
+        public void ScopeTimerWritesToDebugOutput()
+        {
+            using (Captured output = new Captured())
+            {
+                using (new ScopeTimer("outer-scope"))
+                {
+                }
+                Assert.Contains("outer-scope: Begin", output.Text);
+            }
+        }
+    }
+}
