@@ -590,9 +590,10 @@ namespace Microsoft.MobileDevices.MobilityToolKit
 			if (this.ItemsPerPage > 0)
 			{
 				// The row is counted within its page, because focus is already on the target's
-				// page. Example: ItemsPerPage 9 and 3 columns put index 16 on row 2 of its page.
-				newrow = (newIndex % this.ItemsPerPage) / this.ColumnsPerPage;
-				crow = (currIndex % this.ItemsPerPage) / this.ColumnsPerPage;
+				// page; a page holds ItemsPerPage minus the page-down slot. Example: ItemsPerPage 9
+				// and 3 columns put index 16 on row 2 of its page.
+				newrow = (newIndex % (this.ItemsPerPage - pd)) / this.ColumnsPerPage;
+				crow = (currIndex % (this.ItemsPerPage - pd)) / this.ColumnsPerPage;
 			}
 
 			// We will now need to move up or down as appropriate from the current location.

@@ -245,8 +245,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit.PocketPC
 				// Ensure visible and get bounds
 				this.ListView.GetItem(index).EnsureVisible();
 				int x;
-				// The bounds are read from index + 1, but EnsureVisible above was called on index.
-				Rectangle bounds = this.ListView.GetItem(index + 1).Bounds;
+				Rectangle bounds = this.ListView.GetItem(index).Bounds;
 
 				// Accept checked mark input area
 				double badZone;
