@@ -330,7 +330,7 @@ namespace Microsoft.MobileDevices.Utils
                         // The value starts past both length fields and the key. For a record at
                         // offset 6 with key "ab", that is 6 + 4 + 4 = byte 14.
                         IntPtr ptr = (IntPtr)(table.view.ToInt64() + offset +
-                            2 * sizeof(Int16) + name.Length * Marshal.SizeOf(typeof(char)));
+                            2 * sizeof(Int16) + name.Length * sizeof(char));
                         return Marshal.PtrToStringUni(ptr, (int)length);
                     }
                 }
@@ -351,14 +351,14 @@ namespace Microsoft.MobileDevices.Utils
                         while (header < (limit - sizeof(Int16)))
                         {
                             UInt16 length = (UInt16)Marshal.ReadInt16((IntPtr)header);
-                            long end = header + sizeof(Int16) + (length * Marshal.SizeOf(typeof(char)));
+                            long end = header + sizeof(Int16) + (length * sizeof(char));
                             // A key length that runs past the used area ends the scan, and entries
                             // read so far are kept.
                             if (end > (limit - sizeof(Int16)))
                                 break; // corrupted table!
                             string key = Marshal.PtrToStringUni((IntPtr)(header + sizeof(Int16)), (int)length);
                             length = (UInt16)Marshal.ReadInt16((IntPtr)end);
-                            header = end + sizeof(Int16) + (length * Marshal.SizeOf(typeof(char)));
+                            header = end + sizeof(Int16) + (length * sizeof(char));
                             if (header > limit)
                                 break; // corrupted table!
                             result[key] = Marshal.PtrToStringUni((IntPtr)(end + sizeof(Int16)), (int)length);
@@ -389,9 +389,9 @@ namespace Microsoft.MobileDevices.Utils
                 // used becomes the table size after the write. It grows only for a longer value or
                 // a new record, and shrinks later for a shorter value.
                 if (s.Length > length)
-                    used += (uint)((s.Length - length) * Marshal.SizeOf(typeof(char)));
+                    used += (uint)((s.Length - length) * sizeof(char));
                 if (!found)
-                    used += (uint)(2 * sizeof(Int16) + (name.Length * Marshal.SizeOf(typeof(char))));
+                    used += (uint)(2 * sizeof(Int16) + (name.Length * sizeof(char)));
                 // The view is mapped to the size after the write, so it must cover both the old
                 // and the new extent before anything is moved.
                 IntPtr view = SafeNativeMethods.MapViewOfFile(map, SafeNativeMethods.FILE_MAP_WRITE, 0, 0, used);
@@ -409,7 +409,7 @@ namespace Microsoft.MobileDevices.Utils
                         Marshal.WriteInt16((IntPtr)destination, (Int16)name.Length);
                         destination += sizeof(Int16);
                         Marshal.Copy(name.ToCharArray(), 0, (IntPtr)destination, name.Length);
-                        destination += name.Length * Marshal.SizeOf(typeof(char));
+                        destination += name.Length * sizeof(char);
                         Marshal.WriteInt16((IntPtr)destination, (Int16)s.Length);
                         destination += sizeof(Int16);
                         Marshal.Copy(s.ToCharArray(), 0, (IntPtr)destination, s.Length);
@@ -418,12 +418,12 @@ namespace Microsoft.MobileDevices.Utils
                     {
                         if (null != key)
                         {
-                            destination += 2 * sizeof(Int16) + name.Length * Marshal.SizeOf(typeof(char));
-                            long source = destination + length * Marshal.SizeOf(typeof(char));
+                            destination += 2 * sizeof(Int16) + name.Length * sizeof(char);
+                            long source = destination + length * sizeof(char);
                             // The tail after the old value is shifted to sit right after the new
                             // value; the byte count is the old used size minus the source offset.
                             // It must move before the new chars are copied over it.
-                            SafeNativeMethods.memmove((IntPtr)(destination + s.Length * Marshal.SizeOf(typeof(char))),
+                            SafeNativeMethods.memmove((IntPtr)(destination + s.Length * sizeof(char)),
                                 (IntPtr)source,
                                 (UIntPtr)((UInt16)Marshal.ReadInt16(view, sizeof(Int32)) -
                                 ((UInt16)(source - view.ToInt64()))));
@@ -434,18 +434,18 @@ namespace Microsoft.MobileDevices.Utils
                         {
                             // On delete, the whole record is removed by pulling the tail down over
                             // it.
-                            long source = destination + (2 * sizeof(Int16) + (name.Length + length) * Marshal.SizeOf(typeof(char)));
+                            long source = destination + (2 * sizeof(Int16) + (name.Length + length) * sizeof(char));
                             SafeNativeMethods.memmove((IntPtr)destination,
                                 (IntPtr)source,
                                 (UIntPtr)((UInt16)Marshal.ReadInt16(view, sizeof(Int32)) -
                                 ((UInt16)(source - view.ToInt64()))));
                             // This subtracts the key part here; the value part is taken off by the
                             // shrink step below, since s is empty.
-                            used -= (uint)(2 * sizeof(Int16) + name.Length * Marshal.SizeOf(typeof(char)));
+                            used -= (uint)(2 * sizeof(Int16) + name.Length * sizeof(char));
                         }
                     }
                     if (s.Length < length)
-                        used -= (uint)((length - s.Length) * Marshal.SizeOf(typeof(char)));
+                        used -= (uint)((length - s.Length) * sizeof(char));
                     // Cast to Int16, so a used count of 32768 or more is stored as its bit pattern
                     // and read back as UInt16.
                     Marshal.WriteInt16(view, sizeof(Int32), (Int16)used);
@@ -515,12 +515,12 @@ namespace Microsoft.MobileDevices.Utils
                 while (header < (limit - sizeof(Int16)))
                 {
                     UInt16 length = (UInt16)Marshal.ReadInt16((IntPtr)header);
-                    long end = header + sizeof(Int16) + (length * Marshal.SizeOf(typeof(char)));
+                    long end = header + sizeof(Int16) + (length * sizeof(char));
                     if (end > (limit - sizeof(Int16)))
                         break; // corrupted table!
                     string key = Marshal.PtrToStringUni((IntPtr)(header + sizeof(Int16)), (int)length);
                     length = (UInt16)Marshal.ReadInt16((IntPtr)end);
-                    long next = end + sizeof(Int16) + (length * Marshal.SizeOf(typeof(char)));
+                    long next = end + sizeof(Int16) + (length * sizeof(char));
                     if (next > limit)
                         break; // corrupted table!
                     // Keys match by ordinal, case-sensitive comparison; the first match wins.
