@@ -6,7 +6,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
-dotnet build MobileDevices.slnx -nologo -v q -clp:ErrorsOnly
+dotnet build MobileDevices.slnx -nologo -v q -clp:NoSummary
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 case "${1:-}" in
   test)
