@@ -183,6 +183,7 @@ EXPORT int ParsePerfLog(const uint16_t *scenario16, const uint16_t *file16, int 
         if (display) printf("%s: %u ms %s %s\n", scenario, ticks, session, event);
     }
     if (display && in) printf("%s: %d perf records in %s%s\n", scenario, rows, file, toDatabase ? " (no database on the stand-in)" : "");
+    fflush(stdout);
     if (csv) fclose(csv);
     if (in) fclose(in);
     int ok = in != NULL && (!toCsv || csv != NULL);

@@ -104,6 +104,9 @@ namespace Microsoft.MobileDevices.Tests
                 }
                 keys.Sort();
                 Assert.Equal(new[] { "alpha", "delta", "gamma" }, keys);
+
+                share.Dispose();
+                Assert.Throws<DataShare.TimeoutException>(() => share["alpha"]);
             }
         }
     }

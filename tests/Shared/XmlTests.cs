@@ -79,6 +79,7 @@ namespace Microsoft.MobileDevices.Tests
                 doc.AddNode(second, "step", "one");
                 doc.AddNode(root, "summary", "done");
                 Assert.Throws<InvalidOperationException>(() => doc.AppendNode("second-root"));
+                Assert.Equal("<only>x</only>", new XmlDocumentEx().AppendNode("only", "x").OuterXml);
 
                 Assert.Equal("1", doc.GetAttribute(first, "id"));
                 XmlDocument filter = new XmlDocument();
