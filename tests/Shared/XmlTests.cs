@@ -116,14 +116,14 @@ namespace Microsoft.MobileDevices.Tests
         {
             StopWatch watch = new StopWatch();
             Assert.Throws<InvalidOperationException>(() => watch.Stop());
-            watch.Start(TimeSpan.FromMilliseconds(40));
+            watch.Start(TimeSpan.FromMilliseconds(300));
             Assert.Throws<InvalidOperationException>(() => watch.Start());
             Assert.False(watch.Finished());
-            System.Threading.Thread.Sleep(60);
+            System.Threading.Thread.Sleep(350);
             Assert.True(watch.Finished());
             watch.Stop();
             TimeSpan elapsed = watch.Elapsed;
-            Assert.InRange(elapsed.TotalMilliseconds, 50, 5000);
+            Assert.InRange(elapsed.TotalMilliseconds, 340, 10000);
             Assert.Equal(elapsed, watch.Elapsed);
             Assert.Equal("time elapsed = " + elapsed, watch.ToString());
             watch.Reset();
@@ -138,7 +138,9 @@ namespace Microsoft.MobileDevices.Tests
                 using (new ScopeTimer("outer-scope"))
                 {
                 }
-                Assert.Contains("outer-scope: Begin", output.Text);
+                // Both the constructor and Dispose write the timer's line.
+                Assert.Equal(2, output.Text.Split('\n').Length - 1);
+                Assert.StartsWith("outer-scope: Begin", output.Text);
             }
         }
     }

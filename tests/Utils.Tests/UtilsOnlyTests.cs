@@ -82,7 +82,10 @@ namespace Microsoft.MobileDevices.Tests
                 Assert.Equal("hello", File.ReadAllText(output).Trim());
 
                 Process.CreateProcess("\"" + script + "\" " + output + " again");
-                System.Threading.Thread.Sleep(500);
+                for (int waited = 0; waited < 5000 && File.ReadAllText(output).Trim() != "again"; waited += 50)
+                {
+                    System.Threading.Thread.Sleep(50);
+                }
                 Assert.Equal("again", File.ReadAllText(output).Trim());
             }
             Assert.Throws<Win32APIException>(() => Process.CreateProcessWait("/no/such/program"));
