@@ -111,7 +111,7 @@ namespace Microsoft.MobileDevices.Utils
                 line = tempStreamReader.ReadLine();
             }
 
-            if(Line>0) {
+            if(Line>=0) {
                 line = null;
             }
 

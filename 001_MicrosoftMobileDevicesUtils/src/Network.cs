@@ -50,10 +50,7 @@ namespace Microsoft.MobileDevices.Utils
 
         private static void SplitStringForMounting(string fullUncPath, out string baseUncPath, out string uncDelta)
         {
-            // Matches exactly \\server\share made of word characters; a server name with dots or
-            // dashes goes to the split branch, which does not match it, and the whole path is then
-            // passed through with itself as the delta.
-            string serverShare = "^\\\\\\\\\\w+\\\\\\w+$";
+            string serverShare = "^\\\\\\\\[^\\\\]+\\\\[^\\\\]+$";
 
             string sharedDir = "(\\\\\\\\.*?\\\\.*?)\\\\.*";
             string deltaString = "\\\\\\\\.*?\\\\.*?\\\\(.*)";

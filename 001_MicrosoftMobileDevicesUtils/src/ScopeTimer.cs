@@ -8,8 +8,8 @@ using System.Diagnostics;
 namespace Microsoft.MobileDevices.Utils	
 {
     /// <summary>
-    /// Meant for a using block: timing starts in the constructor and stops in Dispose. Only debug
-    /// output is written; no elapsed time is reported.
+    /// Meant for a using block: timing starts in the constructor and stops in Dispose, which
+    /// writes the elapsed time to debug output.
     /// </summary>
     public class ScopeTimer : IDisposable
     {
@@ -31,7 +31,7 @@ namespace Microsoft.MobileDevices.Utils
             if (finalizing == false)
             {
                 stopWatch.Stop();
-                Debug.WriteLine("Begin", timerName);
+                Debug.WriteLine(stopWatch.ToString(), timerName);
             }
         }
 

@@ -327,10 +327,8 @@ namespace Microsoft.MobileDevices.Utils
         public bool ContentsEquals(XmlDocumentEx xmlDoc, bool doStructuralEquivilanceCheck)
         {
             bool ret = false;
-            // FirstChild is compared, not DocumentElement, so a leading declaration or comment
-            // becomes the node compared.
-            XmlNode node1 = this.FirstChild;
-            XmlNode node2 = xmlDoc.FirstChild;
+            XmlNode node1 = this.DocumentElement;
+            XmlNode node2 = xmlDoc.DocumentElement;
 
             if (node1.HasChildNodes && node2.HasChildNodes)
             {
@@ -346,7 +344,7 @@ namespace Microsoft.MobileDevices.Utils
                         // The quick check is order-sensitive: children are paired by index, so the
                         // same children in a different order fail here and only pass through the
                         // structural check.
-                        if (!node1.ChildNodes[i].InnerXml.Equals(node2.ChildNodes[i].InnerXml) ||
+                        if (!node1.ChildNodes[i].OuterXml.Equals(node2.ChildNodes[i].OuterXml) ||
                             !node1.ChildNodes[i].InnerText.Equals(node2.ChildNodes[i].InnerText))
                         {
                             ret = false;

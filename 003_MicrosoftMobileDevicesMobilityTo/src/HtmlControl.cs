@@ -40,7 +40,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit
         [DllImport("coredll.dll", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "SendMessage")]
         internal static extern Int32 SendMessage(IntPtr hWnd, HtmlControlMessages msg, Int32 wParam, out POINT lParam);
 
-        [DllImport("datk_ext.dll", SetLastError = true)]
+        [DllImport("datk_ext.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         internal static extern bool RemoteSendMessageW(IntPtr Hwnd, uint Message, Int32 WParam, [Out, MarshalAs(UnmanagedType.LPArray)] char[] LParam, uint WParamSize, uint LParamSize, ref Int32 pResult);
 
         [DllImport("datk_ext.dll", SetLastError = true)]

@@ -212,11 +212,9 @@ EXPORT int RemoteSendMessageW(intptr_t h, uint32_t msg, int32_t wParam, void *lP
         int m = (int)msg - 0x400;
         if (m == 501 || m == 503 || m == 505) {
             uint16_t *s = w->strings[m == 501 ? 0 : m == 503 ? 2 : 1];
-            /* Mono marshals the caller's char[] (no CharSet) as one byte per char, Latin-1 both
-             * ways: a buffer of lParamSize / 2 bytes. Characters past Latin-1 become '?'. */
             size_t n = s ? u16_len(s) + 1 : 0, room = lParamSize / 2;
             if (n > room) n = room;
-            for (size_t i = 0; lParam && i < n; i++) ((unsigned char *)lParam)[i] = s[i] < 256 ? (unsigned char)s[i] : '?';
+            if (lParam && n) memcpy(lParam, s, n * sizeof(uint16_t));
             *result = (int32_t)n;
             ok = s != NULL;
         } else {

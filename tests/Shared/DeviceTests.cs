@@ -132,12 +132,14 @@ namespace Microsoft.MobileDevices.Tests
             {
                 Assert.Equal(@"\Network\mountPoint" + free, Network.MountNetworkShare(@"\\server\share", "Network", "user", "secret"));
                 Assert.True(Directory.Exists("/Network/mountPoint" + free));
-                Assert.Equal(@"\Network\mountPoint" + (free + 1) + @"\a\b", Network.MountNetworkShare(@"\\server\share\a\b", "Network", "user", "secret"));
+                Assert.Equal(@"\Network\mountPoint" + (free + 1) + @"\a\b", Network.MountNetworkShare(@"\\srv-1\share\a\b", "Network", "user", "secret"));
+                Assert.Equal(@"\Network\mountPoint" + (free + 2), Network.MountNetworkShare(@"\\build-01\drop", "Network", "user", "secret"));
             }
             finally
             {
                 Directory.Delete("/Network/mountPoint" + free);
                 Directory.Delete("/Network/mountPoint" + (free + 1));
+                Directory.Delete("/Network/mountPoint" + (free + 2));
             }
         }
     }

@@ -21,6 +21,8 @@ namespace Microsoft.MobileDevices.Tests
                 Assert.Equal("first\r\nsecond line\r\nthird", Files.ReadTextFile(relative));
 
                 Assert.Equal("second line", Files.GetLineFromFile(path, 1));
+                Assert.Equal("third", Files.GetLineFromFile(path, 2));
+                Assert.Null(Files.GetLineFromFile(path, 3));
                 Assert.Null(Files.GetLineFromFile(path, 5));
                 Assert.Equal("third", Files.GetLineFromFileContaining(path, "hir"));
                 Assert.Null(Files.GetLineFromFileContaining(path, "fourth"));

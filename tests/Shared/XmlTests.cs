@@ -103,6 +103,20 @@ namespace Microsoft.MobileDevices.Tests
                 reordered.DocumentElement.AppendChild(reordered.CreateElement("extra"));
                 Assert.False(doc.ContentsEquals(reordered, true));
 
+                // Files led by a declaration are compared by their root elements, children with their attributes.
+                XmlDocumentEx one = new XmlDocumentEx(folder.File("one.xml", "<?xml version=\"1.0\"?><suite><case id=\"1\">a</case></suite>"));
+                XmlDocumentEx same = new XmlDocumentEx(folder.File("same.xml", "<?xml version=\"1.0\"?><suite><case id=\"1\">a</case></suite>"));
+                XmlDocumentEx other = new XmlDocumentEx(folder.File("other.xml", "<?xml version=\"1.0\"?><suite><case id=\"2\">a</case></suite>"));
+                XmlDocumentEx changed = new XmlDocumentEx(folder.File("changed.xml", "<?xml version=\"1.0\"?><suite><case id=\"1\">b</case></suite>"));
+                one.Load();
+                same.Load();
+                other.Load();
+                changed.Load();
+                Assert.True(one.ContentsEquals(same));
+                Assert.False(one.ContentsEquals(changed));
+                Assert.False(one.ContentsEquals(other));
+                Assert.False(one.ContentsEquals(other, true));
+
                 XmlNode serialized = doc.Serialize(new Settings { Count = 7 });
                 Assert.Equal("<Settings><Count>7</Count><Name></Name><Day>Sunday</Day><Values></Values><Hidden></Hidden><Enabled>False</Enabled></Settings>", serialized.OuterXml);
             }
@@ -138,9 +152,11 @@ namespace Microsoft.MobileDevices.Tests
                 using (new ScopeTimer("outer-scope"))
                 {
                 }
-                // Both the constructor and Dispose write the timer's line.
-                Assert.Equal(2, output.Text.Split('\n').Length - 1);
-                Assert.StartsWith("outer-scope: Begin", output.Text);
+                // The constructor writes "Begin", Dispose the elapsed time.
+                string[] lines = output.Text.Split('\n');
+                Assert.Equal(3, lines.Length);
+                Assert.StartsWith("outer-scope: Begin", lines[0]);
+                Assert.StartsWith("outer-scope: time elapsed = ", lines[1]);
             }
         }
     }

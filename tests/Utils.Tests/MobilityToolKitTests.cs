@@ -32,12 +32,12 @@ namespace Microsoft.MobileDevices.Tests
             DeviceSetup.Set(view, DeviceSetup.Text.Focusable, "<focusable>"
                 + "<link><title>Home</title><href>http://a/</href><rect left=\"10\" top=\"20\" right=\"50\" bottom=\"30\"/></link>"
                 + "<control hwnd=\"4660\" hasfocus=\"1\"/>"
-                + "<link><title>News</title><href>http://a/news</href></link>"
+                + "<link><title>日本語のリンク</title><href>http://a/news</href></link>"
                 + "<control hwnd=\"4661\" hasfocus=\"0\"/></focusable>");
             DeviceSetup.Set(view, DeviceSetup.Text.Frames, "<frames>"
                 + "<frame hasfocus=\"true\" hwnd=\"77\"><rect left=\"0\" top=\"0\" right=\"240\" bottom=\"100\"/><name>top</name><src>http://a/top</src></frame>"
                 + "<frame hasfocus=\"false\" hwnd=\"78\"><name>main</name><src>http://a/main</src></frame></frames>");
-            DeviceSetup.Set(view, DeviceSetup.Text.Html, "<html><![CDATA[<p>Hello & welcome</p>]]></html>");
+            DeviceSetup.Set(view, DeviceSetup.Text.Html, "<html><![CDATA[<p>Hello & welcome, ようこそ</p>]]></html>");
             DeviceSetup.Set(view, DeviceSetup.Value.ViewportX, 5);
             DeviceSetup.Set(view, DeviceSetup.Value.ViewportY, 120);
             return view;
@@ -54,7 +54,7 @@ namespace Microsoft.MobileDevices.Tests
             Assert.Equal("http://a/", links[0].Href);
             Assert.Equal(new Rectangle(10, 20, 40, 10), links[0].Rect);
             Assert.Equal(0, links[0].HtmlFocusableIndex);
-            Assert.Equal("News", links[1].Title);
+            Assert.Equal("日本語のリンク", links[1].Title);
             Assert.Equal(2, links[1].HtmlFocusableIndex);
 
             HtmlFormControls controls = html.FormControlsCollection;
@@ -75,7 +75,7 @@ namespace Microsoft.MobileDevices.Tests
             Assert.Equal("main", frames[1].Name);
             Assert.False(frames[1].HasFocus);
 
-            Assert.Equal("<p>Hello & welcome</p>", html.Html);
+            Assert.Equal("<p>Hello & welcome, ようこそ</p>", html.Html);
             Assert.Equal(new Point(5, 120), html.ViewportOrg);
         }
 

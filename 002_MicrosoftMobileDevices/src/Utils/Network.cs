@@ -48,7 +48,7 @@ namespace Microsoft.MobileDevices.Utils
             // \\System2\\Documents\\test.txt which you can't mount to.
             // So we need to mount \\System2\\Documents and setting fullUNCPath equal to the delta
             // of the path from the mount point (test.txt)
-            if (false == Regex.IsMatch(fullUncPath, @"^\\\\\w+\\\w+$" ))
+            if (false == Regex.IsMatch(fullUncPath, @"^\\\\[^\\]+\\[^\\]+$" ))
             {
                 baseUncPath = Regex.Replace(fullUncPath, @"(\\\\.*?\\.*?)\\.*", "$1");
                 uncDelta = Regex.Replace(fullUncPath,    @"\\\\.*?\\.*?\\(.*)", "$1");

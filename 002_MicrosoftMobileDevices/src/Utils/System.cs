@@ -247,8 +247,8 @@ namespace Microsoft.MobileDevices.Utils
 				if ( Line-- < 0 ) break ;
 				strContents = sr.ReadLine() ;
 			}
-			// Line is still above 0 only when the file ended first, and then null is returned.
-			if ( Line > 0 )
+			// Line is still 0 or above only when the file ended first, and then null is returned.
+			if ( Line >= 0 )
 				strContents = null ;
 
 			// Cleanup
@@ -1098,8 +1098,7 @@ namespace Microsoft.MobileDevices.Utils
             if (!finalizing)
             {
                 stopWatch.Stop();
-                // The end of the timed block is logged with the same "Begin" text as the start.
-                Debug.WriteLine("Begin", timerName);
+                Debug.WriteLine(stopWatch.ToString(), timerName);
             }
         }
 

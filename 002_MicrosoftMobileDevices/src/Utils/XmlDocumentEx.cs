@@ -254,8 +254,8 @@ namespace Microsoft.MobileDevices.Utils
         public bool ContentsEquals(XmlDocumentEx xmlDoc, bool doStructuralEquivilanceCheck)
         {
             bool isEqual = false;
-            XmlNode xmlNode1 = this.FirstChild;
-            XmlNode xmlNode2 = xmlDoc.FirstChild;
+            XmlNode xmlNode1 = this.DocumentElement;
+            XmlNode xmlNode2 = xmlDoc.DocumentElement;
 
             // If both sets are made up of child nodes, i.e. are compound XML strings, then we an iterate through them
             if (xmlNode1.HasChildNodes && xmlNode2.HasChildNodes)
@@ -270,7 +270,7 @@ namespace Microsoft.MobileDevices.Utils
                 {
                     for (int i = 0; i < xmlNode1.ChildNodes.Count; i++)
                     {
-                        if (!xmlNode1.ChildNodes[i].InnerXml.Equals(xmlNode2.ChildNodes[i].InnerXml) ||
+                        if (!xmlNode1.ChildNodes[i].OuterXml.Equals(xmlNode2.ChildNodes[i].OuterXml) ||
                             !xmlNode1.ChildNodes[i].InnerText.Equals(xmlNode2.ChildNodes[i].InnerText))
                         {
                             isEqual = false;
