@@ -31,7 +31,7 @@ namespace Microsoft.WindowsCE.StandIns
             FrameFocus = 10,
             Visible = 11,
             Foreground = 12,
-            GesturesOff = 13,
+            GesturesOff = 13,   // 1, or the error code the gesture query then fails with
             HardResets = 14,
             SoftResets = 15,
             CleanRebootFlag = 16

@@ -61,7 +61,7 @@ namespace Microsoft.MobileDevices.Utils
             string directory = null;
             Stream stream = null;
             StreamWriter writer = null;
-            // Never set to false, so the method returns true even after a logged write failure.
+            // Set to false when the write fails.
             bool result = true;
             try {
                 path = Path.Combine(LogUtils.VirtualRelease, filePath);
@@ -81,6 +81,7 @@ namespace Microsoft.MobileDevices.Utils
                 writer.Write(fileContents);
             } catch (System.IO.IOException ex) {
                 GlobalLogger.AddComment("Exception writing to file '{0}': {1}", path, ex);
+                result = false;
             } finally {    
                 if (writer != null) {
                     // Closing the writer before the stream flushes buffered text first; if the

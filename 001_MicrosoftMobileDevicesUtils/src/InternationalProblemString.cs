@@ -122,7 +122,10 @@ namespace Microsoft.MobileDevices.Utils
             XmlDocument document = new XmlDocument();
 
             // load the xml file
-            document.Load(executingAssem.GetManifestResourceStream("internationalstring.xml"));
+            using (System.IO.Stream resource = executingAssem.GetManifestResourceStream("internationalstring.xml"))
+            {
+                document.Load(resource);
+            }
 
             // only looking for the language nodes
             XmlNodeList xllLanguages = document.SelectNodes("/languages/language");
@@ -391,7 +394,7 @@ namespace Microsoft.MobileDevices.Utils
                     returnString = "TestString";
                     break;
                 case TestScenario.TextDisplay:
-                    returnString = "The quick brown fox jumps under the lazy dog. ";
+                    returnString = "The quick brown fox jumps over the lazy dog. ";
                     break;
                 default:
                     throw new NotSupportedException(

@@ -112,9 +112,9 @@ namespace Microsoft.MobileDevices.Utils
             uint startVal = Convert.ToUInt32(stringToConvert);
 			string hexString = "";
 			uint valToConvert, convRes;
-			// The loop runs while 16^i is no greater than the value, so an input of 0 runs no
-			// iterations and returns an empty string.
-			for (int i = 0;startVal >= Math.Pow(16,(int)i);++i)
+			// The loop runs while 16^i is no greater than the value, and at least once, so an
+			// input of 0 gives "0".
+			for (int i = 0;i == 0 || startVal >= Math.Pow(16,(int)i);++i)
 			{
 				valToConvert = Convert.ToUInt32(Math.Floor(startVal / Math.Pow(16,i))) % 16;
 				if ((valToConvert >= 10) && (valToConvert <= 15))
@@ -174,15 +174,15 @@ namespace Microsoft.MobileDevices.Utils
 				return file;
 			}
 			
-			// The counter goes before the last dot, so "log.txt" becomes "log1.txt", then
-			// "log2.txt"; with no dot it is appended at the end.
+			// The counter goes before the last dot of the file name, so "log.txt" becomes
+			// "log1.txt", then "log2.txt"; with no dot it is appended at the end.
 			int count = file.LastIndexOf('.');
-			if (count == -1)
+			if (count <= file.LastIndexOfAny(new char[] { '\\', '/' }))
 			{
 				count = file.Length;
 			}
-			// Braces already in the name would break String.Format on this template.
-			string tmp = file.Substring(0, count) + "{0}" + file.Substring(count);
+			// Braces already in the name are doubled, so String.Format keeps them.
+			string tmp = file.Substring(0, count).Replace("{", "{{").Replace("}", "}}") + "{0}" + file.Substring(count).Replace("{", "{{").Replace("}", "}}");
 			
 			count = 1;
 			// Counts up from 1 until a name is free; the check and any later create are not
@@ -265,15 +265,23 @@ namespace Microsoft.MobileDevices.Utils
 						if (message.Length > firstPercent && '!' == message[firstPercent])
 						{
 							firstPercent++;
-							// In "%1!5.2x!" the leading digits become an alignment ",5.2" and the
-							// text up to the closing '!' becomes the format part, giving
-							// "{0,5.2:x}" before the closing brace.
+							// In "%1!5.2x!" the width becomes an alignment ",5", the text up to the
+							// closing '!' the format part and the precision its digits, giving
+							// "{0,5:x2}" before the closing brace.
 							if (char.IsDigit(message[firstPercent]))
 							{
 								returnString += ',';
-								while (char.IsDigit(message[firstPercent]) || '.' == message[firstPercent])
+								while (char.IsDigit(message[firstPercent]))
 								{
 									returnString += message[firstPercent++];
+								}
+							}
+							String precision = string.Empty;
+							if ('.' == message[firstPercent])
+							{
+								while (char.IsDigit(message[++firstPercent]))
+								{
+									precision += message[firstPercent];
 								}
 							}
 							returnString += ':';
@@ -282,6 +290,7 @@ namespace Microsoft.MobileDevices.Utils
 							{
 								returnString += message[firstPercent++];
 							}
+							returnString += precision;
 							firstPercent++;
 						}
 						returnString += '}';
@@ -742,13 +751,13 @@ MonthAndDayFound:
                 {
                     return new SYSTEMTIME() {
                         wYear = 30827,
-                        wMonth = 11,
-                        wDayOfWeek = 6, // Saturday
+                        wMonth = 12,
+                        wDayOfWeek = 5, // Friday
                         wDay = 31,
                         wHour = 23,
                         wMinute=59,
                         wSecond = 59,
-                        wMilliseconds = 9999
+                        wMilliseconds = 999
                     };
                 
                 }

@@ -31,17 +31,19 @@ namespace Microsoft.MobileDevices.Utils
 
             SplitStringForMounting(fullUncPath, out baseUncPath, out uncDelta);
 
-            // The result of the connection call is not checked here, so the path is built even if
-            // the mount failed.
-            Win32.WNetAddConnection3(NetResourceType.RESOURCETYPE_DISK, localNetworkMountPoint,
-                baseUncPath, userName, password);
+            // A failed connection throws, so no path is returned for a share that is not mounted.
+            if (Win32.WNetAddConnection3(NetResourceType.RESOURCETYPE_DISK, localNetworkMountPoint,
+                baseUncPath, userName, password) != 0)
+            {
+                throw new Win32APIException(String.Format("WNetAddConnection3 on {0} failed", baseUncPath));
+            }
 
             mountPointPath = "\\" + localNetworkDirName + "\\" + localNetworkMountPoint;
 
             if (uncDelta != null)
             {
                 // Sub-path inside the share, added after the mount point, for example
-                // \\srv\share\a\b gives \Dir\mountPoint0\a.
+                // \\srv\share\a\b gives \Dir\mountPoint0\a\b.
                 mountPointPath = mountPointPath + "\\" + uncDelta;
             }
 

@@ -70,6 +70,7 @@ namespace Microsoft.MobileDevices.Utils
 
             if (i == ERROR_SUCCESS)
             {
+                CloseKey();
                 m_hKey = hKey;
             }
 
@@ -95,6 +96,7 @@ namespace Microsoft.MobileDevices.Utils
 
             if (i == ERROR_SUCCESS)
             {
+                CloseKey();
                 m_hKey = hKey;
             }
 
@@ -226,8 +228,8 @@ namespace Microsoft.MobileDevices.Utils
                     // Convert cBuffer to managed code.
                     if (i == ERROR_SUCCESS)
                     {
-                        //Trim off byte Zero
-                        strValue = System.Text.Encoding.Unicode.GetString(cBuffer, 0, (int)(dwBufferSize)).TrimEnd(new Char[] {(char)0x00} );
+                        //Trim off byte Zero; a DWORD gives its number in decimal
+                        strValue = regType == REG_DWORD ? BitConverter.ToUInt32(cBuffer, 0).ToString() : System.Text.Encoding.Unicode.GetString(cBuffer, 0, (int)(dwBufferSize)).TrimEnd(new Char[] {(char)0x00} );
                     }
                 }
                 else
@@ -265,8 +267,7 @@ namespace Microsoft.MobileDevices.Utils
         /// has been destroyed. If the operation fails, a -1 is returned.</returns>
         public int QueryStringValueFromDwordKey(string strName, out string strValue)
         {
-            // Reads a value stored as REG_DWORD but decodes its 4 bytes as UTF-16 text, so the
-            // result is two characters made from the number's bytes, not its decimal form.
+            // Reads a value stored as REG_DWORD and gives its number in decimal.
             return QueryStringValue(strName, out strValue, REG_DWORD);
         }
 
@@ -344,8 +345,8 @@ namespace Microsoft.MobileDevices.Utils
                     if (i == ERROR_SUCCESS)
                     {
                         //Trim off null and byte Zero
-                        strBuffer = System.Text.Encoding.Unicode.GetString(cBuffer, 0, (int)(dwBufferSize-2)).TrimEnd(new Char[] { '\0' } );
-                        arrStringValues = strBuffer.Split(new Char[] {'\0'});
+                        strBuffer = System.Text.Encoding.Unicode.GetString(cBuffer, 0, Math.Max((int)dwBufferSize - 2, 0)).TrimEnd(new Char[] { '\0' } );
+                        arrStringValues = strBuffer.Length == 0 ? new string[0] : strBuffer.Split(new Char[] {'\0'});
                     }
                 }
                 else

@@ -13,6 +13,7 @@ namespace Microsoft.MobileDevices.Utils
 		protected const string dllName = "coredll.dll";
 		protected const int WAIT_OBJECT_0 = 0;
 		protected const int WAIT_TIMEOUT = 258;
+		protected const int WAIT_ABANDONED = 0x80;
 		protected const int INFINITE = -1;
 		protected int handle = 0;
 
@@ -41,7 +42,8 @@ namespace Microsoft.MobileDevices.Utils
 
 			bool result = true;
 
-			if ( ret == WAIT_OBJECT_0 )
+			// An abandoned mutex is owned by this thread all the same.
+			if ( ret == WAIT_OBJECT_0 || ret == WAIT_ABANDONED )
 			{
 				result = true;
 			}

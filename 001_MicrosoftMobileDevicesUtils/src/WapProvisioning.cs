@@ -75,10 +75,10 @@ namespace Microsoft.MobileDevices.Utils
 		/// <returns>Returns if the funciton sucessfully processes the profisioning file.</returns>
 		public static string ProcessConfigFile(string fileName, ConfigFlags configFlags)
 		{
-			// The reader is never closed, so the file handle stays open until the reader is
-			// finalized.
+			// The reader is closed before the document is processed.
 			StreamReader reader = new StreamReader(fileName);
 			string xml = reader.ReadToEnd();
+			reader.Close();
 			return ProcessConfigXML(xml, configFlags);
 		}		
 	}

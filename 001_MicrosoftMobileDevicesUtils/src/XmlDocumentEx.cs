@@ -88,10 +88,9 @@ namespace Microsoft.MobileDevices.Utils
         public XmlNode AddNodeToRoot(string name)
         {
             XmlNode newNode = CreateElement(name);
-            // FirstChild is taken to be the root element; if the document starts with a
-            // declaration or comment, the new node goes under that node instead, and it throws on
-            // an empty document.
-            this.FirstChild.AppendChild(newNode);
+            // The new node goes under the root element, past any declaration or comment; it
+            // throws on an empty document.
+            this.DocumentElement.AppendChild(newNode);
 
             return newNode;
         }
@@ -362,13 +361,13 @@ namespace Microsoft.MobileDevices.Utils
             {
                 if (doStructuralEquivilanceCheck)
                 {
-                    // This rewrites prefixes and xmlns attributes in both documents in place, so
-                    // both documents are changed after a structural comparison.
+                    // Prefixes and xmlns attributes are rewritten on copies, so neither document
+                    // is changed by a structural comparison.
+                    node1 = node1.CloneNode(true);
+                    node2 = node2.CloneNode(true);
                     this.ContentsEqualsUnpackNamespaces(node1);
                     this.ContentsEqualsUnpackNamespaces(node2);
 
-                    // Runs only after the fast comparison failed, so equal documents never get
-                    // modified.
                     ret = this.ContentsEqualsRecursiveNodeComparison(node1, node2);
                 }
             }
@@ -479,13 +478,16 @@ namespace Microsoft.MobileDevices.Utils
 
             if (xmlNode1.Attributes != null)
             {
-                // Counts are checked before calling AttributesMatch because that method only
-                // compares value sets.
+                // With equal counts, each attribute must have its match by name and value.
                 if (xmlNode2.Attributes != null && xmlNode1.Attributes.Count.Equals(xmlNode2.Attributes.Count))
                 {
-                    if (!this.AttributesMatch(xmlNode1.Attributes, xmlNode2.Attributes))
+                    foreach (XmlAttribute attribute in xmlNode1.Attributes)
                     {
-                        ret = false;
+                        XmlAttribute other = xmlNode2.Attributes[attribute.LocalName, attribute.NamespaceURI];
+                        if (other == null || !other.Value.Equals(attribute.Value))
+                        {
+                            ret = false;
+                        }
                     }
                 }
                 else

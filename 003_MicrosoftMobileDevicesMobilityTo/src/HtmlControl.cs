@@ -286,7 +286,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit
 
             // The loop stops at the first node that is not an element, such as the frame's end
             // tag. The element branches rely on the helpers advancing the reader; a child with
-            // another name is never read past.
+            // another name is skipped.
             while (!end)
             {
                 if (framesReader.NodeType == XmlNodeType.Element)
@@ -303,6 +303,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit
                             strFrameURL = ReadElementText(framesReader);
                             break;
                         default:
+                            framesReader.Skip();
                             break;
                     }
                 }
@@ -693,15 +694,16 @@ namespace Microsoft.MobileDevices.MobilityToolKit
                 string tmpFileName = LogUtils.VirtualRelease + rand.Next() + ".dat";
                 GlobalLogger.AddComment(GlobalLogger.VerboseLevel.LEVEL4, "HtmlControl: DumpDebugDataChunk -- Writing Debug Data Chunk to: " + tmpFileName);
 
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(tmpFileName);
-                // The last character is skipped, matching the terminator dropped when the string
-                // is built.
-                for (int i = 0; i<data.Length-1; i++)
+                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(tmpFileName))
                 {
-                    sw.Write(data[i]);
+                    // The last character is skipped, matching the terminator dropped when the
+                    // string is built.
+                    for (int i = 0; i<data.Length-1; i++)
+                    {
+                        sw.Write(data[i]);
+                    }
+                    sw.Flush();
                 }
-                sw.Flush();
-                sw.Close();
 
                 GlobalLogger.AddComment(GlobalLogger.VerboseLevel.LEVEL4, "HtmlControl: DumpDebugDataChunk -- Done Writing Debug Data Chunk.");
                 return tmpFileName;

@@ -644,10 +644,11 @@ namespace Microsoft.MobileDevices.MobilityToolKit
 				string val = ((string)(arrList[i])).ToString();
 				items = items + val + "\n";
 			}
-			if(FocusedItem >= 0)
+			if(FocusedItem >= 0 && this.SelectedItems.Count > 0)
 			{
 				// SelectedItems is read again here. Its first element comes from the native
-				// current index, which may differ from FocusedItem.
+				// current index, which may differ from FocusedItem, and is missing when that
+				// lookup fails.
 				return items + "Count = " + Count + "\n" + "FocusedItem = " + 
 					this.SelectedItems[0] + "\n" + base.ToString();
 			}

@@ -58,7 +58,8 @@ EXPORT int GetSystemMetrics(int index)
 EXPORT int SystemParametersInfo(uint32_t action, uint32_t param, void *data, uint32_t winIni)
 {
     if (action == 0x109 && data && !device_values[GESTURES_OFF]) return 1;   /* SPI_GETGESTURE */
-    errno = ERROR_NOT_SUPPORTED_SPI;
+    /* Gestures off: 1 fails with ERROR_NOT_SUPPORTED_SPI, a larger value is the error itself. */
+    errno = action == 0x109 && device_values[GESTURES_OFF] > 1 ? device_values[GESTURES_OFF] : ERROR_NOT_SUPPORTED_SPI;
     return 0;
 }
 

@@ -45,7 +45,7 @@ namespace Microsoft.MobileDevices.Tests
         {
             List<string> seen = new List<string>();
             CommandLine line = new CommandLine(new[] { "/a", "x", "-b", "/c", "y z" });
-            Assert.True(line.Parse((command, data) => { seen.Add(command + "=" + data); return false; }));
+            Assert.True(line.Parse((command, data) => { seen.Add(command + "=" + data); return true; }));
             Assert.Equal(new[] { "a=x", "b=", "c=y z" }, seen);
             Assert.Equal("/a x -b /c y z", line.ToString());
         }
@@ -105,6 +105,15 @@ namespace Microsoft.MobileDevices.Tests
                 keys.Sort();
                 Assert.Equal(new[] { "alpha", "delta", "gamma" }, keys);
 
+                // The used count has 16 bits: 6 header bytes, 6 for the record of "k" and 2 a char
+                // would make 65536.
+                using (DataShare full = new DataShare(Names.Unique("full")))
+                {
+                    Assert.Throws<ArgumentOutOfRangeException>(() => full["k"] = new string('x', 32762));
+                    full["k"] = new string('x', 32761);
+                    Assert.Equal(32761, ((string)full["k"]).Length);
+                }
+
                 share.Dispose();
                 Assert.Throws<DataShare.TimeoutException>(() => share["alpha"]);
             }
@@ -117,6 +126,7 @@ namespace Microsoft.MobileDevices.Tests
         {
             public int Count = 2;
             public string Name { get { return "probe"; } }
+            public string this[int index] { get { return "item"; } }
             public override string ToString() { return "Probe!"; }
         }
 
@@ -127,11 +137,12 @@ namespace Microsoft.MobileDevices.Tests
             {
                 DebugHelper.WriteObject(new Probe());
                 DebugHelper.WriteLine("{0} + {1}", 1, 2);
-                DebugHelper.Write(new[] { "x", "y" });
+                DebugHelper.Write(new[] { "x", null });
                 DebugHelper.Assert(false, "no debugger, no report");
+                DebugHelper.WriteLine("after");
                 string[] lines = output.Text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-                Assert.Equal(new[] { "Probe!", "Found 1 members of type Field", "Count = 2", "Found 1 members of type Property", "Name = probe",
-                    "1 + 2", "System.String[]", "Writing 2 items in array", "    [0] = x", "    [1] = y" }, lines);
+                Assert.Equal(new[] { "Probe!", "Found 1 members of type Field", "Count = 2", "Found 2 members of type Property", "Name = probe", "Item = ",
+                    "1 + 2", "System.String[]", "Writing 2 items in array", "    [0] = x", "    [1] = ", "after" }, lines);
             }
             Assert.Throws<NullReferenceException>(() => DebugHelper.WriteObject(null));
         }

@@ -82,6 +82,8 @@ namespace Microsoft.MobileDevices.Tests
             try
             {
                 Assert.False(new DeviceInformation().GestureSupport);
+                DeviceSetup.Set(IntPtr.Zero, DeviceSetup.Value.GesturesOff, 50);
+                Assert.False(new DeviceInformation().GestureSupport);
             }
             finally
             {
@@ -134,9 +136,13 @@ namespace Microsoft.MobileDevices.Tests
                 Assert.True(Directory.Exists("/Network/mountPoint" + free));
                 Assert.Equal(@"\Network\mountPoint" + (free + 1) + @"\a\b", Network.MountNetworkShare(@"\\srv-1\share\a\b", "Network", "user", "secret"));
                 Assert.Equal(@"\Network\mountPoint" + (free + 2), Network.MountNetworkShare(@"\\build-01\drop", "Network", "user", "secret"));
+                // A file where the mount folder would go makes the connection fail.
+                File.WriteAllText("/Network/mountPoint" + (free + 3), "");
+                Assert.Throws<Microsoft.WindowsCE.Win32API.Win32APIException>(() => Network.MountNetworkShare(@"\\server\share", "Network", "user", "secret"));
             }
             finally
             {
+                File.Delete("/Network/mountPoint" + (free + 3));
                 Directory.Delete("/Network/mountPoint" + free);
                 Directory.Delete("/Network/mountPoint" + (free + 1));
                 Directory.Delete("/Network/mountPoint" + (free + 2));

@@ -27,6 +27,8 @@ namespace Microsoft.MobileDevices.Tests
                 Assert.Equal("third", Files.GetLineFromFileContaining(path, "hir"));
                 Assert.Null(Files.GetLineFromFileContaining(path, "fourth"));
                 Assert.Null(Files.ReadTextFile(folder + "/missing.txt"));
+                // A file stands where the folder would be made.
+                Assert.False(Files.WriteTextFile(relative + "/inside.txt", "lost"));
             }
             finally
             {
@@ -100,7 +102,7 @@ namespace Microsoft.MobileDevices.Tests
         {
             Assert.Equal("FF", Misc.GetHexFromString("255"));
             Assert.Equal("1000", Misc.GetHexFromString("4096"));
-            Assert.Equal("", Misc.GetHexFromString("0"));
+            Assert.Equal("0", Misc.GetHexFromString("0"));
             Assert.Throws<FormatException>(() => Misc.GetHexFromString("ten"));
         }
 
@@ -108,7 +110,8 @@ namespace Microsoft.MobileDevices.Tests
         public void TurnsMessageInsertsIntoFormatItems()
         {
             string format = Misc.FormatMessageToStringFormat("%1 has %2!5.2x! items%n{set} 100%% done%.");
-            Assert.Equal("{0} has {1,5.2:x} items\n{{set}} 100% done.", format);
+            Assert.Equal("{0} has {1,5:x2} items\n{{set}} 100% done.", format);
+            Assert.Equal("a has    0a items\n{set} 100% done.", string.Format(format, "a", 10));
             Assert.Equal("{0} of {1}", Misc.FormatMessageToStringFormat("%1 of %2"));
             Assert.Equal("plain", Misc.FormatMessageToStringFormat("plain"));
         }

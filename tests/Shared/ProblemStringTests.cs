@@ -32,7 +32,7 @@ namespace Microsoft.MobileDevices.Tests
             Assert.Equal("", InternationalProblemString.ProblemStringForType("1033", ProblemCharacterType.SpecialSymbol));
             using (Captured output = new Captured())
             {
-                Assert.Equal("The quick brown fox jumps under the lazy dog. ", InternationalProblemString.ProblemStringForScenario("9999", TestScenario.TextDisplay));
+                Assert.Equal("The quick brown fox jumps over the lazy dog. ", InternationalProblemString.ProblemStringForScenario("9999", TestScenario.TextDisplay));
                 Assert.Contains("[Warning] Language 9999 is not supported", output.Text);
             }
             Assert.Throws<NotSupportedException>(() => InternationalProblemString.ProblemStringForScenario("1041", (TestScenario)42));

@@ -82,7 +82,7 @@ namespace Microsoft.MobileDevices.Tests
                 Assert.Equal(new[] { "a", "bc", "ソ" }, strings);
                 string fromDword;
                 Assert.Equal(0, helper.QueryStringValueFromDwordKey("Dword", out fromDword));
-                Assert.Equal("ab", fromDword);
+                Assert.Equal("6422625", fromDword);
                 byte[] bytes;
                 Assert.Equal(0, helper.QueryBinaryValue("Binary", out bytes));
                 Assert.Equal(new byte[] { 1, 2, 3, 250 }, bytes);

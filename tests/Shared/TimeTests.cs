@@ -41,6 +41,7 @@ namespace Microsoft.MobileDevices.Tests
             Misc.SYSTEMTIME invalid = new Misc.SYSTEMTIME();
             Assert.Throws<Win32Exception>(() => (ulong)invalid);
             Assert.Throws<Win32Exception>(() => (Misc.SYSTEMTIME)(Misc.FILETIME)ulong.MaxValue);
+            Assert.Equal(Misc.SYSTEMTIME.MaxValue, (Misc.SYSTEMTIME)(Misc.FILETIME)Misc.SYSTEMTIME.MaxValue);
         }
 
         [Fact]

@@ -18,6 +18,8 @@ namespace Microsoft.MobileDevices.Tests
         public bool Enabled { get; set; }
     }
 
+    public enum Access : uint { None = 0, Read = 1, Write = 2 }
+
     public class XmlHelperTests
     {
         private static Settings Sample()
@@ -47,6 +49,12 @@ namespace Microsoft.MobileDevices.Tests
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml("<!-- linked --><Settings File=\"" + file + "\"/>");
                 Assert.Equal("probe", ((Settings)XmlHelper.Deserialize(typeof(Settings), doc.FirstChild)).Name);
+
+                // A file led by a declaration; a comment among the array's elements takes no slot.
+                string declared = folder.File("declared.xml", "<?xml version=\"1.0\"?><Settings><Name>led</Name><Values><int32>4</int32><!-- five --><int32>5</int32></Values></Settings>");
+                Settings led = (Settings)XmlHelper.Deserialize(typeof(Settings), declared);
+                Assert.Equal("led", led.Name);
+                Assert.Equal(new[] { 4, 5 }, led.Values);
             }
 
             XmlDocument owner = new XmlDocument();
@@ -59,6 +67,7 @@ namespace Microsoft.MobileDevices.Tests
         {
             Assert.Equal(DayOfWeek.Saturday, XmlHelper.StringToEnum(typeof(DayOfWeek), "Saturday"));
             Assert.Throws<ArgumentException>(() => XmlHelper.StringToEnum(typeof(DayOfWeek), "Someday"));
+            Assert.Equal(Access.Write, XmlHelper.StringToEnum(typeof(Access), "Write"));
             Assert.Throws<ArgumentException>(() => XmlHelper.Serialize(new System.Collections.ArrayList()));
         }
     }
@@ -116,6 +125,21 @@ namespace Microsoft.MobileDevices.Tests
                 Assert.False(one.ContentsEquals(changed));
                 Assert.False(one.ContentsEquals(other));
                 Assert.False(one.ContentsEquals(other, true));
+                XmlDocumentEx swapped = new XmlDocumentEx();
+                swapped.LoadXml("<suite><case n=\"1\" id=\"2\">a</case></suite>");
+                XmlDocumentEx named = new XmlDocumentEx();
+                named.LoadXml("<suite><case id=\"1\" n=\"2\">a</case></suite>");
+                Assert.False(named.ContentsEquals(swapped, true));
+                one.AddNodeToRoot("case", "c");
+                Assert.Equal("c", one.DocumentElement.LastChild.InnerText);
+
+                // Prefixes are compared by their namespaces, and neither document is changed.
+                XmlDocumentEx prefixA = new XmlDocumentEx();
+                prefixA.LoadXml("<a:suite xmlns:a=\"urn:t\"><a:case>x</a:case></a:suite>");
+                XmlDocumentEx prefixB = new XmlDocumentEx();
+                prefixB.LoadXml("<b:suite xmlns:b=\"urn:t\"><b:case>x</b:case></b:suite>");
+                Assert.True(prefixA.ContentsEqualsUsingNodeComparison(prefixB));
+                Assert.Equal("<a:suite xmlns:a=\"urn:t\"><a:case>x</a:case></a:suite>", prefixA.OuterXml);
 
                 XmlNode serialized = doc.Serialize(new Settings { Count = 7 });
                 Assert.Equal("<Settings><Count>7</Count><Name></Name><Day>Sunday</Day><Values></Values><Hidden></Hidden><Enabled>False</Enabled></Settings>", serialized.OuterXml);

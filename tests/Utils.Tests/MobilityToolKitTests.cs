@@ -36,7 +36,7 @@ namespace Microsoft.MobileDevices.Tests
                 + "<control hwnd=\"4661\" hasfocus=\"0\"/></focusable>");
             DeviceSetup.Set(view, DeviceSetup.Text.Frames, "<frames>"
                 + "<frame hasfocus=\"true\" hwnd=\"77\"><rect left=\"0\" top=\"0\" right=\"240\" bottom=\"100\"/><name>top</name><src>http://a/top</src></frame>"
-                + "<frame hasfocus=\"false\" hwnd=\"78\"><name>main</name><src>http://a/main</src></frame></frames>");
+                + "<frame hasfocus=\"false\" hwnd=\"78\"><title>Main <b>page</b></title><name>main</name><src>http://a/main</src></frame></frames>");
             DeviceSetup.Set(view, DeviceSetup.Text.Html, "<html><![CDATA[<p>Hello & welcome, ようこそ</p>]]></html>");
             DeviceSetup.Set(view, DeviceSetup.Value.ViewportX, 5);
             DeviceSetup.Set(view, DeviceSetup.Value.ViewportY, 120);
@@ -73,6 +73,7 @@ namespace Microsoft.MobileDevices.Tests
             Assert.True(frames[0].HasFocus);
             Assert.Equal(new IntPtr(77), frames[0].Hwnd);
             Assert.Equal("main", frames[1].Name);
+            Assert.Equal("http://a/main", frames[1].Url);
             Assert.False(frames[1].HasFocus);
 
             Assert.Equal("<p>Hello & welcome, ようこそ</p>", html.Html);

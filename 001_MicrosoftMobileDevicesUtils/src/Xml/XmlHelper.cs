@@ -47,9 +47,8 @@ namespace Microsoft.MobileDevices.Utils.Xml
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.Load(fileName);
-            // FirstChild may be a declaration, which the comment skipping below does not pass
-            // over, so files should start with the element or with comments.
-            return Deserialize(type, doc.FirstChild);
+            // The root element is taken, past any declaration or comments.
+            return Deserialize(type, doc.DocumentElement);
         }
 
         public static object Deserialize(Type type, XmlNode node)
@@ -82,12 +81,11 @@ namespace Microsoft.MobileDevices.Utils.Xml
             else if (type.IsArray)
             {
                 Type elementType = GetTypeOfElement(type);
-                // One array slot per child node, so whitespace or comment children in the array
-                // element also become slots.
-                Array array = Array.CreateInstance(elementType, node.ChildNodes.Count);
+                // One array slot per child element; comments and other nodes take none.
+                Array array = Array.CreateInstance(elementType, node.SelectNodes("*").Count);
                 int index = 0;
 
-                foreach (XmlNode child in node.ChildNodes)
+                foreach (XmlNode child in node.SelectNodes("*"))
                 {
                     object childObject = Deserialize(elementType, child);
                     array.SetValue(childObject, index++);
@@ -103,12 +101,13 @@ namespace Microsoft.MobileDevices.Utils.Xml
             {
                 returnObject = Activator.CreateInstance(type);
 
-                foreach (XmlNode child in node.ChildNodes)
+                foreach (XmlNode child in node.SelectNodes("*"))
                 {
-                    // The element name must equal the member name exactly; an unknown name throws
-                    // IndexOutOfRange on [0] before the ArgumentException below is reached.
-                    MemberInfo m = type.GetMember(child.Name)[0];
-                    MemberTypes mType = m.MemberType;
+                    // The element name must equal the member name exactly; an unknown name reaches
+                    // the ArgumentException below.
+                    MemberInfo[] members = type.GetMember(child.Name);
+                    MemberInfo m = members.Length > 0 ? members[0] : null;
+                    MemberTypes mType = m != null ? m.MemberType : MemberTypes.Custom;
                     FieldInfo field = null;
                     PropertyInfo prop = null;
                     Type t;
@@ -286,7 +285,7 @@ namespace Microsoft.MobileDevices.Utils.Xml
             // are never found, and the name match is case-sensitive.
             for (int i = 0; i < 1000; i++) // a little hack since the api seems broken.
             {
-                if (Enum.IsDefined(type, i))
+                if (Enum.IsDefined(type, Enum.ToObject(type, i)))
                 {
                     object o = Enum.ToObject(type, i);
                     if (value == o.ToString())

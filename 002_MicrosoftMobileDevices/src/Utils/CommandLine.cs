@@ -94,9 +94,9 @@ namespace Microsoft.MobileDevices.Utils
                     i++;
                 }
 
-                // The callback's return value is ignored, so Parse returns true whenever no
-                // exception is thrown.
-                parseargs(command, data);
+                // A callback that rejects its argument ends the parse with false.
+                if (!parseargs(command, data))
+                    return(false);
             }
 
             return(true);

@@ -134,10 +134,10 @@ namespace Microsoft.MobileDevices.Utils
         {
             get
             {
-                // Any non-zero wait result, including an abandoned mutex, is reported as a
-                // timeout.
+                // An abandoned mutex is owned all the same; any other non-zero wait result is
+                // reported as a timeout.
                 uint ret = SafeNativeMethods.WaitForSingleObject(mutex, maximumWait);
-                if (0 != ret)
+                if ((0 != ret) && (SafeNativeMethods.WAIT_ABANDONED != ret))
                     throw new TimeoutException();
                 try
                 {
@@ -154,7 +154,7 @@ namespace Microsoft.MobileDevices.Utils
             set
             {
                 uint ret = SafeNativeMethods.WaitForSingleObject(mutex, maximumWait);
-                if (0 != ret)
+                if ((0 != ret) && (SafeNativeMethods.WAIT_ABANDONED != ret))
                     throw new TimeoutException();
                 try
                 {
@@ -191,7 +191,7 @@ namespace Microsoft.MobileDevices.Utils
         public IDictionary GetSnapshot()
         {
             uint ret = SafeNativeMethods.WaitForSingleObject(mutex, maximumWait);
-            if (0 != ret)
+            if ((0 != ret) && (SafeNativeMethods.WAIT_ABANDONED != ret))
                 throw new TimeoutException();
             try
             {
@@ -268,7 +268,7 @@ namespace Microsoft.MobileDevices.Utils
                 throw new Win32Exception();
             }
             uint ret = SafeNativeMethods.WaitForSingleObject(mutex, maximumWait);
-            if (0 != ret)
+            if ((0 != ret) && (SafeNativeMethods.WAIT_ABANDONED != ret))
                 throw new TimeoutException();
             try
             {
@@ -392,6 +392,9 @@ namespace Microsoft.MobileDevices.Utils
                     used += (uint)((s.Length - length) * sizeof(char));
                 if (!found)
                     used += (uint)(2 * sizeof(Int16) + (name.Length * sizeof(char)));
+                // The used count is stored in 16 bits, so the table cannot reach 64 Kb.
+                if (used > UInt16.MaxValue)
+                    throw new ArgumentOutOfRangeException();
                 // The view is mapped to the size after the write, so it must cover both the old
                 // and the new extent before anything is moved.
                 IntPtr view = SafeNativeMethods.MapViewOfFile(map, SafeNativeMethods.FILE_MAP_WRITE, 0, 0, used);
@@ -564,6 +567,7 @@ namespace Microsoft.MobileDevices.Utils
             internal const uint PAGE_READWRITE = 0x04;
             internal const int ERROR_ALREADY_EXISTS = 183;
             internal const uint WAIT_OBJECT_0 = 0x00000000;
+            internal const uint WAIT_ABANDONED = 0x00000080;
             internal const uint FILE_MAP_WRITE = 0x0002;
             internal const uint FILE_MAP_READ = 0x0004;
             internal const uint MEM_MAPPED = 0x00040000;

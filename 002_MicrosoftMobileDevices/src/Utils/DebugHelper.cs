@@ -98,7 +98,7 @@ namespace Microsoft.MobileDevices.Utils
             foreach (Object o in array)
             {
                 DebugHelper.WriteLine("[{0}] = {1}",
-                    index++, o.ToString());
+                    index++, o);
             }
             Debug.IndentLevel--;
         }
@@ -134,8 +134,8 @@ namespace Microsoft.MobileDevices.Utils
                 case MemberTypes.Property:
                     {
                         PropertyInfo pi = (PropertyInfo)member;
-                        // Indexed properties need arguments, so passing null throws for them.
-                        value = pi.GetValue(user, null);
+                        // Indexed properties need arguments, so they are written with no value.
+                        value = pi.GetIndexParameters().Length > 0 ? null : pi.GetValue(user, null);
                     }
                     break;
                 default:

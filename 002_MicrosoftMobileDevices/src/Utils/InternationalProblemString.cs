@@ -74,7 +74,10 @@ namespace Microsoft.MobileDevices.Utils
             Assembly currentAssembly = Assembly.GetExecutingAssembly();
             string[] streams = currentAssembly.GetManifestResourceNames();
             XmlDocument doc = new XmlDocument();
-            doc.Load(currentAssembly.GetManifestResourceStream("internationalstring.xml"));
+            using (System.IO.Stream resource = currentAssembly.GetManifestResourceStream("internationalstring.xml"))
+            {
+                doc.Load(resource);
+            }
 
             XmlNodeList languageNodes = doc.SelectNodes("/languages/language");
 
@@ -263,7 +266,7 @@ namespace Microsoft.MobileDevices.Utils
                     s = "TestString";
                     break;
                 case TestScenario.TextDisplay:
-                    s = "The quick brown fox jumps under the lazy dog. ";
+                    s = "The quick brown fox jumps over the lazy dog. ";
                     break;
                 default:
                     throw new NotSupportedException(string.Format("Unkown test scenario: {0}", scenario.ToString()));

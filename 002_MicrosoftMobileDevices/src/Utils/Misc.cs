@@ -110,9 +110,9 @@ namespace Microsoft.MobileDevices.Utils
             string hexResult = "";
 
             int test = 0;
-            // Stops once 16 to the power of test exceeds the number; an input of 0 never enters
-            // the loop and returns an empty string.
-            for (; numberToConvert >= Math.Pow(16, test); test++)
+            // Stops once 16 to the power of test exceeds the number; an input of 0 still runs
+            // once and returns "0".
+            for (; test == 0 || numberToConvert >= Math.Pow(16, test); test++)
             {
                 // Digit at position test; 255 gives 15 then 15, producing FF.
                 UInt32 hexDigit = Convert.ToUInt32(Math.Floor(((double)numberToConvert / Math.Pow(16, test)))) % 16;
@@ -174,15 +174,15 @@ namespace Microsoft.MobileDevices.Utils
             }
             else
             {
-                // The number goes before the last dot, so "log.txt" becomes "log1.txt", then
-                // "log2.txt"; without a dot it is appended at the end.
+                // The number goes before the last dot of the file name, so "log.txt" becomes
+                // "log1.txt", then "log2.txt"; without a dot it is appended at the end.
                 int found = file.LastIndexOf('.');
-                if (found == -1)
+                if (found <= file.LastIndexOfAny(new char[] { '\\', '/' }))
                 {
                     found = file.Length;
                 }
-                // Braces already in the path would break the String.Format call below.
-                string file2 = file.Substring(0, found) + "{0}" + file.Substring(found);
+                // Braces already in the path are doubled for the String.Format call below.
+                string file2 = file.Substring(0, found).Replace("{", "{{").Replace("}", "}}") + "{0}" + file.Substring(found).Replace("{", "{{").Replace("}", "}}");
                 int i = 1;
                 do
                 {
@@ -266,9 +266,18 @@ namespace Microsoft.MobileDevices.Utils
                             if (char.IsDigit(message[foundPercent]))
                             {
                                 converted += ',';
-                                while (char.IsDigit(message[foundPercent]) || '.' == message[foundPercent])
+                                while (char.IsDigit(message[foundPercent]))
                                 {
                                     converted += message[foundPercent++];
+                                }
+                            }
+                            // A precision such as the 2 of "5.2x" goes after the format: "{0,5:x2}".
+                            string precision = "";
+                            if ('.' == message[foundPercent])
+                            {
+                                while (char.IsDigit(message[++foundPercent]))
+                                {
+                                    precision += message[foundPercent];
                                 }
                             }
                             converted += ':';
@@ -276,6 +285,7 @@ namespace Microsoft.MobileDevices.Utils
                             {
                                 converted += message[foundPercent++];
                             }
+                            converted += precision;
                             ++foundPercent;
                         }
                         converted += '}';
@@ -766,13 +776,13 @@ namespace Microsoft.MobileDevices.Utils
                     SYSTEMTIME retVal = new SYSTEMTIME();
 
                     retVal.wYear = 30827;
-                    retVal.wMonth = 11;
-                    retVal.wDayOfWeek = 6;
+                    retVal.wMonth = 12;
+                    retVal.wDayOfWeek = 5;
                     retVal.wDay = 31;
                     retVal.wHour = 23;
                     retVal.wMinute = 59;
                     retVal.wSecond = 59;
-                    retVal.wMilliseconds = 9999;
+                    retVal.wMilliseconds = 999;
 
                     return retVal;
                 }

@@ -18,9 +18,12 @@ namespace Microsoft.MobileDevices.Utils
 
             string baseUncPath, uncDelta;
             Network.SplitStringForMounting(fullUncPath, out baseUncPath, out uncDelta);
-            Win32.WNetAddConnection3(NetResourceType.Disk, localNetworkSubDirName, baseUncPath, userName, password);
+            if (0 != Win32.WNetAddConnection3(NetResourceType.Disk, localNetworkSubDirName, baseUncPath, userName, password))
+            {
+                throw new Win32APIException(String.Format("WNetAddConnection3 on {0} failed", baseUncPath));
+            }
 
-            // The returned path assumes the connection appears as
+            // The returned path is where the connection appears:
             // \localNetworkDirName\mountPointN. When a deeper path was given, the remainder is
             // appended.
             mountedPath = "\\" + localNetworkDirName + "\\" + localNetworkSubDirName;

@@ -19,6 +19,7 @@ namespace Microsoft.MobileDevices.Utils
 		protected const string dllName = "coredll.dll";
 		protected const int WAIT_OBJECT_0 = 0;
 		protected const int WAIT_TIMEOUT = 258;
+		protected const int WAIT_ABANDONED = 0x80;
 		protected const int INFINITE = -1;
 
 		/// <summary>
@@ -49,8 +50,9 @@ namespace Microsoft.MobileDevices.Utils
 			int result = WaitForSingleObject(handle, milliseconds);
 			bool ret = false;
 
-			// Any other result, such as WAIT_ABANDONED or WAIT_FAILED, reaches the throw below.
-			if (result == WAIT_OBJECT_0) {
+			// An abandoned mutex is owned by this thread all the same; any other result, such as
+			// WAIT_FAILED, reaches the throw below.
+			if (result == WAIT_OBJECT_0 || result == WAIT_ABANDONED) {
 				ret = true;
 			} else if (result == WAIT_TIMEOUT) {
 				ret = false;
@@ -209,6 +211,7 @@ namespace Microsoft.MobileDevices.Utils
 			catch (IOException ex)
 			{
 				GlobalLogger.AddComment("Exception writing to file '{0}': {1}",filename, ex);
+				status = false;
 			}
 			finally
 			{
@@ -221,7 +224,7 @@ namespace Microsoft.MobileDevices.Utils
 				}
 			}
 
-            // Always true, even after a logged failure, so callers must check the log.
+            // False after a logged write failure.
             return status;
 		}
 
@@ -621,14 +624,15 @@ namespace Microsoft.MobileDevices.Utils
         public int CreateKey(uint regRoot, string strKeyName, out uint nDisposition)
         {
             uint hkResult;
-            // Passes zero for samDesired and options. On success the new handle replaces m_hKey
-            // without closing the previous one.
+            // Passes zero for samDesired and options. On success the new handle replaces m_hKey,
+            // and the previous one is closed.
             int ret = RegCreateKeyEx(regRoot, 
                 strKeyName, 0, null, 0, 0, 0, out hkResult, out nDisposition);
 
             // save the open handle if the function succeeded
             if (ret == ERROR_SUCCESS)
             {
+              CloseKey();
               m_hKey = hkResult;
             }
             return ret;
@@ -645,14 +649,14 @@ namespace Microsoft.MobileDevices.Utils
         {
             uint hkResult;
 
-            // A successful open overwrites m_hKey; any key already open is not closed first, so
-            // that handle leaks.
+            // A successful open replaces m_hKey; any key already open is closed first.
             int ret = RegOpenKeyEx(regRoot, subKeyName,
               0, 0, out hkResult);
 
             // save the open handle if the function succeeded
             if (ret == ERROR_SUCCESS)
             {
+                CloseKey();
                 m_hKey = hkResult;
             }
             return ret;
@@ -760,7 +764,8 @@ namespace Microsoft.MobileDevices.Utils
                     if (nRetVal == ERROR_SUCCESS)
                     {
                         char[] trim = { '\0' };
-                        strValue = System.Text.Encoding.Unicode.GetString(data, 0, (int)valueSize).TrimEnd(trim);
+                        // A DWORD gives its number in decimal.
+                        strValue = regType == REG_DWORD ? BitConverter.ToUInt32(data, 0).ToString() : System.Text.Encoding.Unicode.GetString(data, 0, (int)valueSize).TrimEnd(trim);
                     }
                 }
                 // a failed first call indicates the key doesn't exist, a type mismatch indicates
@@ -861,12 +866,12 @@ namespace Microsoft.MobileDevices.Utils
                         // The string value must be trimmed down to remove terminating null's
                         // chain trimming null's off the end, then, create an array of strings with each
                         // null character being the delimiter
-                        dataString = System.Text.Encoding.Unicode.GetString(data, 0, (int)valueSize - 2);
+                        dataString = System.Text.Encoding.Unicode.GetString(data, 0, Math.Max((int)valueSize - 2, 0));
                         char[] trim = { '\0' };
                         dataString = dataString.TrimEnd(trim);
                         // Empty strings in the middle of the list become empty entries; an empty
-                        // list yields one empty string.
-                        arrStringValues = dataString.Split(trim);
+                        // list yields an empty array.
+                        arrStringValues = dataString.Length == 0 ? new string[0] : dataString.Split(trim);
                     }
                 }
                 // a failed first call indicates the key doesn't exist, a type mismatch indicates

@@ -63,9 +63,10 @@ namespace Microsoft.MobileDevices.Utils
         /// <param name="configFlags">What to do with the document</param>
         public static string ProcessConfigFile(string fileName, ConfigFlags configFlags)
         {
-            // The reader is not closed here, so the file stays open until the reader is collected.
+            // The reader is closed before the document is processed.
             StreamReader fileStream = new StreamReader(fileName);
             string fileText = fileStream.ReadToEnd();
+            fileStream.Close();
             return WapProvisioning.ProcessConfigXML(fileText, configFlags);
         }
 

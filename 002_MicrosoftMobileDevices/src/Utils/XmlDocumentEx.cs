@@ -57,9 +57,9 @@ namespace Microsoft.MobileDevices.Utils
         {
             // Create a new node as a child of the root's document element
             XmlElement newElem = this.CreateElement(name);
-            // Appends under the document's first child, so a root must exist first, and an XML
-            // declaration or comment ahead of it would receive the node instead.
-            this.FirstChild.AppendChild(newElem);
+            // Appends under the document element, so a root must exist first; an XML
+            // declaration or comment ahead of it is passed over.
+            this.DocumentElement.AppendChild(newElem);
 
             return newElem; // for convenience
         }
@@ -287,11 +287,12 @@ namespace Microsoft.MobileDevices.Utils
                 }
             }
 
-            // The structural check rewrites both documents in place by stripping prefixes and
-            // xmlns attributes, so callers must not rely on either document staying unchanged
-            // afterwards.
+            // The structural check strips prefixes and xmlns attributes from copies, so neither
+            // document is changed.
             if (!isEqual && doStructuralEquivilanceCheck)
             {
+                xmlNode1 = xmlNode1.CloneNode(true);
+                xmlNode2 = xmlNode2.CloneNode(true);
                 ContentsEqualsUnpackNamespaces(xmlNode1);
                 ContentsEqualsUnpackNamespaces(xmlNode2);
                 isEqual = ContentsEqualsRecursiveNodeComparison(xmlNode1, xmlNode2);
@@ -381,8 +382,8 @@ namespace Microsoft.MobileDevices.Utils
 
             if (null != xmlNode1.Attributes)
             {
-                // Counts must be equal because AttributesMatch alone would accept collections with
-                // duplicate values and different sizes.
+                // Counts must be equal, and then each attribute must have its match by name and
+                // value.
                 if (null == xmlNode2.Attributes ||
                      !xmlNode1.Attributes.Count.Equals(xmlNode2.Attributes.Count))
                 {
@@ -390,9 +391,13 @@ namespace Microsoft.MobileDevices.Utils
                 }
                 else
                 {
-                    if (!AttributesMatch(xmlNode1.Attributes, xmlNode2.Attributes))
+                    foreach (XmlAttribute attribute in xmlNode1.Attributes)
                     {
-                        isMatch = false;
+                        XmlAttribute other = xmlNode2.Attributes[attribute.LocalName, attribute.NamespaceURI];
+                        if (null == other || !other.Value.Equals(attribute.Value))
+                        {
+                            isMatch = false;
+                        }
                     }
                 }
             }

@@ -55,9 +55,8 @@ namespace Microsoft.MobileDevices.Utils.Xml
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(fileName);
-            // FirstChild may be an XML declaration, which is not a comment and so is not skipped
-            // below.
-            return Deserialize(type, doc.FirstChild);
+            // The root element is taken, past any XML declaration or comments.
+            return Deserialize(type, doc.DocumentElement);
         }
 
         public static object Deserialize(Type type, XmlNode node)
@@ -85,11 +84,11 @@ namespace Microsoft.MobileDevices.Utils.Xml
             else if (type.IsArray)
             {
                 Type elementType = GetTypeOfElement(type);
-                // Array length equals the child-node count, so text or comment children would each
-                // take an array slot.
-                Array array = Array.CreateInstance(elementType, node.ChildNodes.Count);
+                // Array length equals the child-element count; comments and other nodes take no
+                // slot.
+                Array array = Array.CreateInstance(elementType, node.SelectNodes("*").Count);
                 int i = 0;
-                foreach (XmlNode child in node.ChildNodes)
+                foreach (XmlNode child in node.SelectNodes("*"))
                 {
                     object elementValue = XmlHelper.Deserialize(elementType, child);
                     array.SetValue(elementValue, i++);
@@ -105,12 +104,12 @@ namespace Microsoft.MobileDevices.Utils.Xml
                 // assume that it is a class and create it. 
                 value = Activator.CreateInstance(type);
 
-                foreach (XmlNode child in node.ChildNodes)
+                foreach (XmlNode child in node.SelectNodes("*"))
                 {
-                    // Throws IndexOutOfRangeException when no member has the element's name,
-                    // before the ArgumentException below can be reached.
-                    MemberInfo member = type.GetMember(child.Name)[0];
-                    MemberTypes memberType = member.MemberType;
+                    // An element name that no member has reaches the ArgumentException below.
+                    MemberInfo[] members = type.GetMember(child.Name);
+                    MemberInfo member = members.Length > 0 ? members[0] : null;
+                    MemberTypes memberType = null != member ? member.MemberType : MemberTypes.Custom;
 
                     FieldInfo field = null;
                     PropertyInfo property = null;
@@ -313,7 +312,7 @@ namespace Microsoft.MobileDevices.Utils.Xml
             const int maxEnumSize = 1000;
             for (int i = 0; i < maxEnumSize; i++)
             {
-                if (Enum.IsDefined(type, i))
+                if (Enum.IsDefined(type, Enum.ToObject(type, i)))
                 {
                     object eValue = Enum.ToObject(type, i);
                     if (value == eValue.ToString())

@@ -223,9 +223,10 @@ namespace Microsoft.WindowsCE.Utils
 					bool rCode = Win32.SystemParametersInfo(0x0109, 0, pStructure, 0);
 					if (rCode == false)
 					{
-						// Only error 120 is taken as "gestures not supported"; any other failure
-						// throws and leaves the cache at -1 so the next read retries.
-						if (Win32.GetLastError() == 120)
+						// Only errors 50 (not supported) and 120 (not implemented) are taken as
+						// "gestures not supported"; any other failure throws and leaves the cache
+						// at -1 so the next read retries.
+						if (Win32.GetLastError() == 50 || Win32.GetLastError() == 120)
 						{
 							gestureSupport = 0;
 						}

@@ -281,14 +281,13 @@ namespace Microsoft.WindowsCE.Utils
 
                     if (gestureSupport == -1)
                     {
-                        // GetLastError returns ERROR_NOT_SUPPORTED (120) when the gesture query isn't known;
-                        // in that case gestures are reported as not supported.
+                        // GetLastError returns ERROR_NOT_SUPPORTED (50) or ERROR_CALL_NOT_IMPLEMENTED (120)
+                        // when the gesture query isn't known; in that case gestures are reported as not supported.
                         if (! Win32.SystemParametersInfo(spiGestureConfig, 0, metricsBuf, 0))
                         {
-                            // Only ERROR_NOT_SUPPORTED is cached as "no gestures"; any other
-                            // failure throws and leaves the value unqueried, so the next read
-                            // tries again.
-                            if (Win32.GetLastError() == 120) 
+                            // Only these two are cached as "no gestures"; any other failure
+                            // throws and leaves the value unqueried, so the next read tries again.
+                            if (Win32.GetLastError() == 50 || Win32.GetLastError() == 120) 
                             {
                                 gestureSupport = 0;
                             }
