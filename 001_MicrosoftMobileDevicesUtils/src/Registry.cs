@@ -32,16 +32,16 @@ namespace Microsoft.MobileDevices.Utils
         }
 
 		[DllImport(@".\qa.dll",SetLastError=false)]
-		public extern static bool ReadRegString(uint hkey, string subKey, string valueNameName, StringBuilder buffer, int size);
+		public extern static bool ReadRegString(uint hkey, string subKey, string valueName, StringBuilder buffer, int size);
 
 		[DllImport(@".\qa.dll",SetLastError=false)]
-		public extern static bool WriteRegString(uint hkey, string subKey, string valueNameName, string data, int size);
+		public extern static bool WriteRegString(uint hkey, string subKey, string valueName, string data, int size);
 
 		[DllImport(@".\qa.dll",SetLastError=false)]
-		public extern static bool ReadRegDword(uint hkey, string subKey, string valueNameName, ref uint dwordvalue);
+		public extern static bool ReadRegDword(uint hkey, string subKey, string valueName, ref uint dwordvalue);
 
 		[DllImport(@".\qa.dll",SetLastError=false)]
-		public extern static bool WriteRegDword(uint hkey, string subKey, string valueNameName, ref uint dwordvalue);
+		public extern static bool WriteRegDword(uint hkey, string subKey, string valueName, ref uint dwordvalue);
 
 		[DllImport(@".\qa.dll",SetLastError=false)]
 		public extern static bool CreateRegKey(uint hKeyRoot, string subKey);

@@ -210,20 +210,20 @@ namespace Microsoft.MobileDevices.Utils
             }
             else if (null != a1 && null != a2)
             {
-                IEnumerator ten1 = a1.GetEnumerator();
-                IEnumerator ten2 = a2.GetEnumerator();
+                IEnumerator enum1 = a1.GetEnumerator();
+                IEnumerator enum2 = a2.GetEnumerator();
 
                 // see if attributes in a1 exist in a2
-                while (ten1.MoveNext())
+                while (enum1.MoveNext())
                 {
                     singleCheck = false;
                     // Reset is needed because the inner enumerator was left at the break or end by
                     // the previous outer pass.
-                    ten2.Reset();
-                    while (ten2.MoveNext())
+                    enum2.Reset();
+                    while (enum2.MoveNext())
                     {
-                        XmlAttribute tmp1 = (XmlAttribute)ten1.Current;
-                        XmlAttribute tmp2 = (XmlAttribute)ten2.Current;
+                        XmlAttribute tmp1 = (XmlAttribute)enum1.Current;
+                        XmlAttribute tmp2 = (XmlAttribute)enum2.Current;
                         if (tmp1.Value.Equals(tmp2.Value))
                         {
                             singleCheck = true;
@@ -236,18 +236,18 @@ namespace Microsoft.MobileDevices.Utils
                 }
 
                 // see if attributes in a2 exist in a1
-                ten1.Reset();
-                ten2.Reset();
+                enum1.Reset();
+                enum2.Reset();
                 // The reverse pass catches values that exist only in a2, for example a1 = {"1"}
                 // against a2 = {"1","2"}.
-                while (ten2.MoveNext())
+                while (enum2.MoveNext())
                 {
                     singleCheck = false;
-                    ten1.Reset();
-                    while (ten1.MoveNext())
+                    enum1.Reset();
+                    while (enum1.MoveNext())
                     {
-                        XmlAttribute tmp1 = (XmlAttribute)ten1.Current;
-                        XmlAttribute tmp2 = (XmlAttribute)ten2.Current;
+                        XmlAttribute tmp1 = (XmlAttribute)enum1.Current;
+                        XmlAttribute tmp2 = (XmlAttribute)enum2.Current;
                         if (tmp1.Value.Equals(tmp2.Value))
                         {
                             singleCheck = true;

@@ -28,7 +28,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit
 			);
 
 		[DllImport("lucy_ce.dll", EntryPoint="GetCurrentVirtualListViewIndex", SetLastError=true)]
-		internal static extern Int32 GetCurrenListViewIndex(
+		internal static extern Int32 GetCurrentVirtualListViewIndex(
 			System.String windowName
 			);
 
@@ -302,7 +302,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit
 				{
 					String windowName = null; 
 					// The native helper's current index is used here, not FocusedItem.
-					int index = GetCurrenListViewIndex(windowName);
+					int index = GetCurrentVirtualListViewIndex(windowName);
 
 					StringBuilder txtValue = new StringBuilder(maximumTextLength);
 					if (GetItemStringByIndex(windowName, (uint)index, txtValue, maximumTextLength, false))
@@ -585,24 +585,24 @@ namespace Microsoft.MobileDevices.MobilityToolKit
 
 			GlobalLogger.AddComment (GlobalLogger.VerboseLevel.VERBOSE, funcName + "Goal index {0}, current index {1}", newIndex, currIndex);
 
-			int newrow = newIndex;
-			int crow = currIndex;
+			int newRow = newIndex;
+			int oldRow = currIndex;
 			if (this.ItemsPerPage > 0)
 			{
 				// The row is counted within its page, because focus is already on the target's
 				// page; a page holds ItemsPerPage minus the page-down slot. Example: ItemsPerPage 9
 				// and 3 columns put index 16 on row 2 of its page.
-				newrow = (newIndex % (this.ItemsPerPage - pd)) / this.ColumnsPerPage;
-				crow = (currIndex % (this.ItemsPerPage - pd)) / this.ColumnsPerPage;
+				newRow = (newIndex % (this.ItemsPerPage - pd)) / this.ColumnsPerPage;
+				oldRow = (currIndex % (this.ItemsPerPage - pd)) / this.ColumnsPerPage;
 			}
 
 			// We will now need to move up or down as appropriate from the current location.
-			navigations = newrow - crow;
+			navigations = newRow - oldRow;
 
-			GlobalLogger.AddComment (GlobalLogger.VerboseLevel.VERBOSE, funcName + "Moving {0} spaces from row {1} to row {2}", navigations, crow, newrow);
+			GlobalLogger.AddComment (GlobalLogger.VerboseLevel.VERBOSE, funcName + "Moving {0} spaces from row {1} to row {2}", navigations, oldRow, newRow);
 
 			direction = KeyNavDirection.DOWN;
-			if (newrow < crow)
+			if (newRow < oldRow)
 			{
 				direction = KeyNavDirection.UP;
 				navigations = -navigations;

@@ -205,14 +205,14 @@ namespace Microsoft.MobileDevices.Utils
 
             foreach(string s in typeString.Split(','))
             {
-                string ss = s.Trim();
+                string trimmed = s.Trim();
 
-                string sss = ss.Trim(new char[] { ' ', '\'' });
+                string unquoted = trimmed.Trim(new char[] { ' ', '\'' });
 
-                if (sss.StartsWith("\\u"))
+                if (unquoted.StartsWith("\\u"))
                 {
-                    int b = int.Parse(sss.Substring(2), System.Globalization.NumberStyles.AllowHexSpecifier);
-                    list.Add((char)b);
+                    int value = int.Parse(unquoted.Substring(2), System.Globalization.NumberStyles.AllowHexSpecifier);
+                    list.Add((char)value);
                 }
             }
 

@@ -157,10 +157,10 @@ namespace Microsoft.MobileDevices.Utils
 
                     while (enum2.MoveNext())
                     {
-                        XmlAttribute autId = (XmlAttribute)enum1.Current;
-                        XmlAttribute autId2 = (XmlAttribute)enum2.Current;
+                        XmlAttribute attribute1 = (XmlAttribute)enum1.Current;
+                        XmlAttribute attribute2 = (XmlAttribute)enum2.Current;
 
-                        if (autId.Value.Equals(autId2.Value))
+                        if (attribute1.Value.Equals(attribute2.Value))
                         {
                             isFound = true;
                             break;
@@ -182,10 +182,10 @@ namespace Microsoft.MobileDevices.Utils
 
                     while (enum1.MoveNext())
                     {
-                        XmlAttribute autId = (XmlAttribute)enum1.Current;
-                        XmlAttribute autId2 = (XmlAttribute)enum2.Current;
+                        XmlAttribute attribute1 = (XmlAttribute)enum1.Current;
+                        XmlAttribute attribute2 = (XmlAttribute)enum2.Current;
 
-                        if (autId.Value.Equals(autId2.Value))
+                        if (attribute1.Value.Equals(attribute2.Value))
                         {
                             isFound = true;
                             break;

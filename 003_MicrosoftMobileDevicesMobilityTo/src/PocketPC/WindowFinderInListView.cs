@@ -258,7 +258,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit.PocketPC
 				}
 				else
 				{
-					badZone = bounds.Width * ExtremRightMouseClickBadZonePercentage;
+					badZone = bounds.Width * ExtremeRightMouseClickBadZonePercentage;
 				}
 
 				// Find path to target
@@ -295,7 +295,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit.PocketPC
 		//
 		const int InvalidIndexValue = -1;
 		private const double NearRightMouseClickBadZonePercentage = 0.05;
-		private const double ExtremRightMouseClickBadZonePercentage = 0.03;
+		private const double ExtremeRightMouseClickBadZonePercentage = 0.03;
 
 		private ListView listView;
 
