@@ -368,7 +368,7 @@ namespace Microsoft.MobileDevices.Utils
                 return result;
             }
 
-            internal static void Write(string name, string key, IntPtr map)
+            internal static void Write(string name, string value, IntPtr map)
             {
                 bool found;
                 uint offset, increment, length = 0;
@@ -380,9 +380,9 @@ namespace Microsoft.MobileDevices.Utils
                     found = table.Find(name, out offset, ref length);
                     used = table.size;
                 }
-                if ((null == key) && !found)
+                if ((null == value) && !found)
                     return;
-                string s = (null == key) ? "" : key;
+                string s = (null == value) ? "" : value;
                 // Lengths are stored as UInt16, so longer strings could not be encoded.
                 if ((name.Length > UInt16.MaxValue) || (s.Length > UInt16.MaxValue))
                     throw new ArgumentOutOfRangeException();
@@ -419,7 +419,7 @@ namespace Microsoft.MobileDevices.Utils
                     }
                     else
                     {
-                        if (null != key)
+                        if (null != value)
                         {
                             destination += 2 * sizeof(Int16) + name.Length * sizeof(char);
                             long source = destination + length * sizeof(char);
