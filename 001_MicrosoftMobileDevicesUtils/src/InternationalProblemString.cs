@@ -115,9 +115,6 @@ namespace Microsoft.MobileDevices.Utils
             // get reference to this assembly
             System.Reflection.Assembly executingAssem = System.Reflection.Assembly.GetExecutingAssembly();
 
-            // get all embedded resources
-            string[] embedRes = executingAssem.GetManifestResourceNames();
-
             // create a new xml object
             XmlDocument document = new XmlDocument();
 
@@ -155,7 +152,7 @@ namespace Microsoft.MobileDevices.Utils
 
             if (supportedLang.ContainsKey(lang))
             {
-                targetLanguage = (SupportedLanguage)supportedLang[lang];
+                targetLanguage = supportedLang[lang];
             }
             else
             {

@@ -111,10 +111,10 @@ namespace Microsoft.MobileDevices.Utils
             // fits in a uint.
             uint startVal = Convert.ToUInt32(stringToConvert);
 			string hexString = "";
-			uint valToConvert, convRes;
+			uint valToConvert;
 			// The loop runs while 16^i is no greater than the value, and at least once, so an
 			// input of 0 gives "0".
-			for (int i = 0;i == 0 || startVal >= Math.Pow(16,(int)i);++i)
+			for (int i = 0;i == 0 || startVal >= Math.Pow(16,i);++i)
 			{
 				valToConvert = Convert.ToUInt32(Math.Floor(startVal / Math.Pow(16,i))) % 16;
 				if ((valToConvert >= 10) && (valToConvert <= 15))
@@ -414,7 +414,7 @@ namespace Microsoft.MobileDevices.Utils
 
 			bool isLeap = true;
 
-			double fracdays, tempWork;
+			double tempWork;
 			double dblDate = dateTime;
 			tempWork = dateTime;
 			//Round to microsecond
@@ -569,7 +569,7 @@ MonthAndDayFound:
 
             public static implicit operator ulong( FILETIME val )
             {
-                return  ((ulong)val.highDateTime << 32 | (ulong)val.lowDateTime);
+                return  ((ulong)val.highDateTime << 32 | val.lowDateTime);
             }
 
             public static explicit operator SYSTEMTIME( FILETIME val)
@@ -639,7 +639,7 @@ MonthAndDayFound:
             /// </summary>
             public static implicit operator DateTime( SYSTEMTIME val )
             {
-                DateTime result = new DateTime((int)val.wYear,(int)val.wMonth,(int)val.wDay,(int)val.wHour,(int)val.wMinute, (int)val.wSecond,(int)val.wMilliseconds);
+                DateTime result = new DateTime(val.wYear,val.wMonth,val.wDay,val.wHour,val.wMinute, val.wSecond,val.wMilliseconds);
                 return result;
             }
             public static implicit operator SYSTEMTIME( DateTime val )

@@ -434,7 +434,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit
             for (int i = 0; i < controls.Count; ++i)
             {
                 IntPtr ptr = controls[i].Hwnd;
-                if (ptr.ToInt64() == ((System.IntPtr)ctrl.Hwnd).ToInt64())
+                if (ptr.ToInt64() == ctrl.Hwnd.ToInt64())
                 {
                     return SetFocusOnControlAt(i);
                 }

@@ -307,7 +307,7 @@ namespace Microsoft.MobileDevices.Utils
             {
                 // 6 bytes: the signature plus the used count, which starts at 6 for an empty
                 // table.
-                uint size = (uint)(sizeof(Int32) + sizeof(Int16));
+                uint size = sizeof(Int32) + sizeof(Int16);
                 IntPtr view = SafeNativeMethods.MapViewOfFile(map, SafeNativeMethods.FILE_MAP_WRITE, 0, 0, size);
                 try
                 {
@@ -356,12 +356,12 @@ namespace Microsoft.MobileDevices.Utils
                             // read so far are kept.
                             if (end > (limit - sizeof(Int16)))
                                 break; // corrupted table!
-                            string key = Marshal.PtrToStringUni((IntPtr)(header + sizeof(Int16)), (int)length);
+                            string key = Marshal.PtrToStringUni((IntPtr)(header + sizeof(Int16)), length);
                             length = (UInt16)Marshal.ReadInt16((IntPtr)end);
                             header = end + sizeof(Int16) + (length * sizeof(char));
                             if (header > limit)
                                 break; // corrupted table!
-                            result[key] = Marshal.PtrToStringUni((IntPtr)(end + sizeof(Int16)), (int)length);
+                            result[key] = Marshal.PtrToStringUni((IntPtr)(end + sizeof(Int16)), length);
                         }
                     }
                 }
@@ -371,7 +371,7 @@ namespace Microsoft.MobileDevices.Utils
             internal static void Write(string name, string value, IntPtr map)
             {
                 bool found;
-                uint offset, increment, length = 0;
+                uint offset, length = 0;
                 uint used;
                 using (TableV1 table = new TableV1(map))
                 {
@@ -521,7 +521,7 @@ namespace Microsoft.MobileDevices.Utils
                     long end = header + sizeof(Int16) + (length * sizeof(char));
                     if (end > (limit - sizeof(Int16)))
                         break; // corrupted table!
-                    string key = Marshal.PtrToStringUni((IntPtr)(header + sizeof(Int16)), (int)length);
+                    string key = Marshal.PtrToStringUni((IntPtr)(header + sizeof(Int16)), length);
                     length = (UInt16)Marshal.ReadInt16((IntPtr)end);
                     long next = end + sizeof(Int16) + (length * sizeof(char));
                     if (next > limit)
@@ -530,7 +530,7 @@ namespace Microsoft.MobileDevices.Utils
                     if (0 == String.Compare(key, name, false, CultureInfo.InvariantCulture))
                     {
                         offset = (uint)(header - view.ToInt64());
-                        valueLength = (uint)length;
+                        valueLength = length;
                         return true;
                     }
                     header = next;
@@ -546,7 +546,7 @@ namespace Microsoft.MobileDevices.Utils
                 uint signature;
                 uint used;
                 signature = (uint)Marshal.ReadInt32(view, 0);
-                used = (uint)(UInt16)Marshal.ReadInt16(view, sizeof(UInt32));
+                used = (UInt16)Marshal.ReadInt16(view, sizeof(UInt32));
                 // A table whose used count exceeds the mapped region is treated as invalid rather
                 // than read past the region.
                 if ((versionSignature != signature) || (used > size))

@@ -72,7 +72,6 @@ namespace Microsoft.MobileDevices.Utils
             english = new EnglishLanguage();
 
             Assembly currentAssembly = Assembly.GetExecutingAssembly();
-            string[] streams = currentAssembly.GetManifestResourceNames();
             XmlDocument doc = new XmlDocument();
             using (System.IO.Stream resource = currentAssembly.GetManifestResourceStream("internationalstring.xml"))
             {

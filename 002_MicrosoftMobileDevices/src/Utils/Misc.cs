@@ -115,7 +115,7 @@ namespace Microsoft.MobileDevices.Utils
             for (; test == 0 || numberToConvert >= Math.Pow(16, test); test++)
             {
                 // Digit at position test; 255 gives 15 then 15, producing FF.
-                UInt32 hexDigit = Convert.ToUInt32(Math.Floor(((double)numberToConvert / Math.Pow(16, test)))) % 16;
+                UInt32 hexDigit = Convert.ToUInt32(Math.Floor(numberToConvert / Math.Pow(16, test))) % 16;
                 if (hexDigit >= 10 && hexDigit <= 15)
                 {
                     // 55 plus 10 to 15 gives the character codes of A to F.
@@ -582,8 +582,8 @@ namespace Microsoft.MobileDevices.Utils
             {
                 FILETIME retVal = new FILETIME();
 
-                retVal.highDateTime = (UInt32)((val & (UInt64)0xFFFFFFFF00000000) >> 32);
-                retVal.lowDateTime = (UInt32)(val & (UInt64)0x00000000FFFFFFFF);
+                retVal.highDateTime = (UInt32)((val & 0xFFFFFFFF00000000) >> 32);
+                retVal.lowDateTime = (UInt32)(val & 0x00000000FFFFFFFF);
 
                 return retVal;
             }
