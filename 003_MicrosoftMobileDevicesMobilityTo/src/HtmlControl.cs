@@ -9,6 +9,8 @@ using GlobalLogger = Microsoft.WindowsCE.Logging.GlobalLogger;
 
 namespace Microsoft.MobileDevices.MobilityToolKit
 {
+    using Win32 = Microsoft.WindowsCE.Win32API.Win32;
+
     /// <summary>
     /// Encapsulates an HTML control for web browser-type applications.
     /// </summary>
@@ -16,8 +18,8 @@ namespace Microsoft.MobileDevices.MobilityToolKit
     {
         internal enum HtmlControlMessages
         {
-            DTMP_DUMP = (0x0400 + 500),
-            DTMP_GETFOCUSABLECOLLECTIONFOCUS = (0x0400 + 501),
+            DTMP_DUMP = (Win32.WM_USER + 500),
+            DTMP_GETFOCUSABLECOLLECTIONFOCUS = (Win32.WM_USER + 501),
             DTMP_GETVIEWPORTORG,
             DTMP_GETHTMLCOLLECTIONXML,
             DTMP_SETFOCUSABLECOLLECTIONFOCUS,

@@ -267,8 +267,8 @@ namespace Microsoft.WindowsCE.Utils
 			// we'll use getSystemMetrics to help us out
 			// SM_CXSCREEN = 0x00000000,
 			// SM_CYSCREEN = 0x00000001,
-			int xValue = Win32.GetSystemMetrics(0);
-			int yValue = Win32.GetSystemMetrics(1);
+			int xValue = Win32.GetSystemMetrics((int)GSM.CXSCREEN);
+			int yValue = Win32.GetSystemMetrics((int)GSM.CYSCREEN);
 			return new Rectangle(0,0,xValue, yValue);
 		}
 	}
