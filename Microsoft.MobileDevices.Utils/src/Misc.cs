@@ -46,8 +46,7 @@ namespace Microsoft.MobileDevices.Utils
 			// folder of this library's file.
 			string fullPath = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
 			FileInfo fileInfo = new FileInfo(fullPath);
-			string folder = fileInfo.DirectoryName;
-			return folder;
+			return fileInfo.DirectoryName;
 		}
 		
 		/// <summary>
@@ -639,8 +638,7 @@ MonthAndDayFound:
             /// </summary>
             public static implicit operator DateTime( SYSTEMTIME val )
             {
-                DateTime result = new DateTime(val.wYear,val.wMonth,val.wDay,val.wHour,val.wMinute, val.wSecond,val.wMilliseconds);
-                return result;
+                return new DateTime(val.wYear,val.wMonth,val.wDay,val.wHour,val.wMinute, val.wSecond,val.wMilliseconds);
             }
             public static implicit operator SYSTEMTIME( DateTime val )
             {
@@ -721,8 +719,7 @@ MonthAndDayFound:
             public SYSTEMTIME AddTicks(ulong span)
             {
                 ulong val = (ulong)(this) + span; // this is roughtly due to the way we compute to get time...
-                SYSTEMTIME result = (SYSTEMTIME)val;
-                return result;
+                return (SYSTEMTIME)val;
             }
 
           

@@ -154,8 +154,7 @@ namespace Microsoft.MobileDevices.Utils.Xml
             string s = type.FullName + ", " + type.Assembly.GetName().FullName;
             int index = s.IndexOf("[]");
             s = s.Remove(index, 2);
-            Type t = Type.GetType(s);
-            return t;
+            return Type.GetType(s);
         }
 
         private static XmlNode SerializeRecursive(XmlDocument doc, object obj, string name)

@@ -38,8 +38,7 @@ namespace Microsoft.MobileDevices.Utils
             {
                 s = s + a + " ";
             }
-            s = s.Trim();
-            return s;
+            return s.Trim();
         }
 
         /// <summary>

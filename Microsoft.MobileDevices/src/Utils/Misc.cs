@@ -44,8 +44,7 @@ namespace Microsoft.MobileDevices.Utils
         {
             string exeName = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
             FileInfo exeInfo = new FileInfo(exeName);
-            string folderPath = exeInfo.DirectoryName;
-            return folderPath;
+            return exeInfo.DirectoryName;
         }
 
         /// <summary>
@@ -652,9 +651,7 @@ namespace Microsoft.MobileDevices.Utils
 
             public static implicit operator DateTime(SYSTEMTIME val)
             {
-                DateTime retVal = new DateTime(val.wYear, val.wMonth, val.wDay, val.wHour, val.wMinute, val.wSecond, val.wMilliseconds);
-                
-                return retVal;
+                return new DateTime(val.wYear, val.wMonth, val.wDay, val.wHour, val.wMinute, val.wSecond, val.wMilliseconds);
             }
 
             public static implicit operator SYSTEMTIME(DateTime val)
@@ -745,9 +742,7 @@ namespace Microsoft.MobileDevices.Utils
             {
                 UInt64 temp = (UInt64)this + span;
 
-                SYSTEMTIME retVal = (SYSTEMTIME)temp;
-
-                return retVal;
+                return (SYSTEMTIME)temp;
             }
 
             public static SYSTEMTIME MinValue
