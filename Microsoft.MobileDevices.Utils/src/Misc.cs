@@ -228,7 +228,7 @@ namespace Microsoft.MobileDevices.Utils
 		public static string FormatMessageToStringFormat(string message)
 		{
 			int prevPercent = 0;
-			int firstPercent = message.IndexOf('{');
+			int foundPercent = message.IndexOf('{');
 			string returnString = string.Empty;
 			
 			// Braces are doubled first so that literal braces in the message survive
@@ -236,68 +236,68 @@ namespace Microsoft.MobileDevices.Utils
 			message = message.Replace("{", "{{");
 			message = message.Replace("}", "}}");
 			
-			firstPercent = message.IndexOf('%');
-			if (-1 == firstPercent)
+			foundPercent = message.IndexOf('%');
+			if (-1 == foundPercent)
 			{
 				returnString = message;
 			}
 			else
 			{
-				while(-1 != firstPercent)
+				while(-1 != foundPercent)
 				{
 					// Copies the literal text between the previous escape and this percent sign.
-					returnString += message.Substring(prevPercent, firstPercent - prevPercent);
-					firstPercent++;
+					returnString += message.Substring(prevPercent, foundPercent - prevPercent);
+					foundPercent++;
 					// A percent sign at the very end of the message throws
 					// IndexOutOfRangeException here.
-					if (char.IsDigit(message[firstPercent]))
+					if (char.IsDigit(message[foundPercent]))
 					{
 						returnString += '{';
 						String no = string.Empty;
-						while(message.Length > firstPercent && char.IsDigit(message[firstPercent]))
+						while(message.Length > foundPercent && char.IsDigit(message[foundPercent]))
 						{
-							no += message[firstPercent++];
+							no += message[foundPercent++];
 						}
 						// Insert numbers are 1-based and format indexes 0-based, so "%1" becomes
 						// "{0}"; "%0" wraps around as a uint.
 						returnString += (Convert.ToUInt32(no) - 1).ToString();
-						if (message.Length > firstPercent && '!' == message[firstPercent])
+						if (message.Length > foundPercent && '!' == message[foundPercent])
 						{
-							firstPercent++;
+							foundPercent++;
 							// In "%1!5.2x!" the width becomes an alignment ",5", the text up to the
 							// closing '!' the format part and the precision its digits, giving
 							// "{0,5:x2}" before the closing brace.
-							if (char.IsDigit(message[firstPercent]))
+							if (char.IsDigit(message[foundPercent]))
 							{
 								returnString += ',';
-								while (char.IsDigit(message[firstPercent]))
+								while (char.IsDigit(message[foundPercent]))
 								{
-									returnString += message[firstPercent++];
+									returnString += message[foundPercent++];
 								}
 							}
 							String precision = string.Empty;
-							if ('.' == message[firstPercent])
+							if ('.' == message[foundPercent])
 							{
-								while (char.IsDigit(message[++firstPercent]))
+								while (char.IsDigit(message[++foundPercent]))
 								{
-									precision += message[firstPercent];
+									precision += message[foundPercent];
 								}
 							}
 							returnString += ':';
 							// A '!' with no matching closing '!' runs past the end and throws.
-							while('!' != message[firstPercent])
+							while('!' != message[foundPercent])
 							{
-								returnString += message[firstPercent++];
+								returnString += message[foundPercent++];
 							}
 							returnString += precision;
-							firstPercent++;
+							foundPercent++;
 						}
 						returnString += '}';
 					}
 					else
 					{
 						// Other characters after '%' are dropped along with the percent sign.
-						switch (message[firstPercent])
+						switch (message[foundPercent])
 						{
 							case ' ':
 								returnString += ' ';
@@ -315,19 +315,19 @@ namespace Microsoft.MobileDevices.Utils
 								returnString += '.';
 								break;
 						}
-						firstPercent++;
+						foundPercent++;
 					}
 					
 					// If the escape ends the message, prevPercent is set to -1 so no tail is
 					// appended.
-					if (message.Length > firstPercent)
+					if (message.Length > foundPercent)
 					{
-						prevPercent = firstPercent;
-						firstPercent = message.IndexOf('%', prevPercent);
+						prevPercent = foundPercent;
+						foundPercent = message.IndexOf('%', prevPercent);
 					}
 					else
 					{
-						prevPercent = firstPercent = -1;
+						prevPercent = foundPercent = -1;
 						break;
 					}
 				}
@@ -399,7 +399,7 @@ namespace Microsoft.MobileDevices.Utils
 		/// nearest second.
 		/// </summary>
 		private const double HALF_SECOND = 1.0 / SECONDS_PER_DAY / 2.0;
-		private static Int32 [] mpmmdd = {0,31,59,90,120,151,181,212,243,273,304,334,365};
+		private static Int32 [] cumulativeMonthDays = {0,31,59,90,120,151,181,212,243,273,304,334,365};
 		
 		/// <summary>
 		/// Convert the current data/time on the device (defined in Win32 i.e. like WinMobile) to C# days.
@@ -462,21 +462,21 @@ namespace Microsoft.MobileDevices.Utils
 				y4i = (int) ( MJulianDays / 1461 );
 				dp0 = (int) ( MJulianDays % 1461 );
 			}
-			int l;
+			int yearInCycle;
 			if ( isLeap )
 			{
-				l = ( dp0 - 1 ) / 365;
-				if ( l != 0 )
+				yearInCycle = ( dp0 - 1 ) / 365;
+				if ( yearInCycle != 0 )
 					dp0 = ( dp0 - 1 ) % 365;
 			}
 			else
 			{
-				l = dp0 / 365;
+				yearInCycle = dp0 / 365;
 				dp0 = dp0 % 365;
 			}
-			int year = ( ( ( iCent * 4 + iCenturySection ) * 25 + y4i ) * 4 ) + l;
+			int year = ( ( ( iCent * 4 + iCenturySection ) * 25 + y4i ) * 4 ) + yearInCycle;
 			int month, day;
-			if ( l == 0 )
+			if ( yearInCycle == 0 )
 				if ( isLeap )
 				{
 					// In a leap year, day index 59 is 29 February; later days shift back one to
@@ -497,10 +497,10 @@ namespace Microsoft.MobileDevices.Utils
 			mmdd = ( dp0 >> 5 ) + 1;
 			// The table holds cumulative days before each month; the scan stops at the first month
 			// whose end is at or after the day.
-			for ( i = mmdd; dp0 > mpmmdd[i]; i++)
+			for ( i = mmdd; dp0 > cumulativeMonthDays[i]; i++)
 				;
 			month = i;
-			day = dp0 - mpmmdd[i-1];
+			day = dp0 - cumulativeMonthDays[i-1];
 
 MonthAndDayFound:
 			int hour, minutes, seconds;

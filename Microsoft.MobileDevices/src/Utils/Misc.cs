@@ -388,7 +388,7 @@ namespace Microsoft.MobileDevices.Utils
         /// <summary>
         /// The number of days in the year before the start of each month
         /// </summary>
-        static int[] mpmmdd = { 0, 31, 59, 90, 120, 151, 181, 212, 243, 273, 304, 334, 365 };
+        static int[] cumulativeMonthDays = { 0, 31, 59, 90, 120, 151, 181, 212, 243, 273, 304, 334, 365 };
 
         /// <summary>
         /// Converts a VariantTime value to a DateTime
@@ -434,7 +434,7 @@ namespace Microsoft.MobileDevices.Utils
 
             int year;
             int month;
-            int yday;
+            int yearInCycle;
 
             // Dates before the base are clamped to day 0 rather than producing negative cycle
             // counts.
@@ -475,23 +475,23 @@ namespace Microsoft.MobileDevices.Utils
             {
                 // In a group that starts with a leap year, the first year has 366 days, so one day
                 // is taken off before dividing by 365.
-                yday = (day - 1) / 365;
-                if (yday != 0)
+                yearInCycle = (day - 1) / 365;
+                if (yearInCycle != 0)
                 {
                     day = (day - 1) % 365;
                 }
             }
             else
             {
-                yday = day / 365;
+                yearInCycle = day / 365;
                 day %= 365;
             }
 
-            year = n * 400 + y * 100 + incrementValue * 4 + yday;
+            year = n * 400 + y * 100 + incrementValue * 4 + yearInCycle;
 
             // Day 59 of a leap year is Feb 29, which the month table does not contain, so it is
             // handled here.
-            if (yday == 0 && b4YearDay && day == 59)
+            if (yearInCycle == 0 && b4YearDay && day == 59)
             {
                 month = 2;  //Feb
                 day = 29;  //Feb 29 =~ Leapday
@@ -500,7 +500,7 @@ namespace Microsoft.MobileDevices.Utils
             {
                 // Later days of a leap year are shifted back by one so the non-leap month table
                 // gives the right month.
-                if (yday == 0 && b4YearDay && day >= 60)
+                if (yearInCycle == 0 && b4YearDay && day >= 60)
                 {
                     --day;
                 }
@@ -509,12 +509,12 @@ namespace Microsoft.MobileDevices.Utils
                 // No month is shorter than 32 days minus one, so day / 32 + 1 is a starting guess
                 // that never overshoots the correct month.
                 int ii = (day >> 5) + 1;
-                while (day > mpmmdd[ii])
+                while (day > cumulativeMonthDays[ii])
                 {
                     ii++;
                 }
                 month = ii;
-                day -= mpmmdd[month - 1];
+                day -= cumulativeMonthDays[month - 1];
             }
 
             if (t == 0L)
