@@ -160,23 +160,23 @@ namespace Microsoft.MobileDevices.MobilityToolKit
         {
             // GetElementsByTagName searches all descendants, not just direct children, so a nested
             // element with the same name can be picked up; only the first match is used.
-            XmlNodeList href_nodes = parent.GetElementsByTagName(child_node_name);
+            XmlNodeList child_nodes = parent.GetElementsByTagName(child_node_name);
 
-            if (href_nodes.Count < 1)
+            if (child_nodes.Count < 1)
             {
                 return null;
             }
 
-            XmlNode href_node = href_nodes[0];
+            XmlNode child_node = child_nodes[0];
 
-            if (href_node.NodeType != XmlNodeType.Element)
+            if (child_node.NodeType != XmlNodeType.Element)
             {
                 return null;
             }
 
-            XmlElement href_elem = (XmlElement)href_node;
+            XmlElement child_elem = (XmlElement)child_node;
 
-            return href_elem.InnerText;
+            return child_elem.InnerText;
         }
 
         private HtmlLink ReadXmlLink(XmlElement linkElement)
@@ -215,7 +215,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit
         /// contain one node (title, href, frame name).  Reads in chunks of 128 
         /// characters and concats.
         /// </summary>
-        private string ReadElementText(XmlTextReader linksReader)
+        private string ReadElementText(XmlTextReader xmlReader)
         {
             string text = "";
             int readCount = 128;
@@ -225,7 +225,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit
             do
             {
                 // Read a chunk of chars into charBuff
-                count = linksReader.ReadChars(charBuff, 0, readCount);
+                count = xmlReader.ReadChars(charBuff, 0, readCount);
 
                 // Add that chunk to the text string.
                 text += new String(charBuff, 0, count);
@@ -356,7 +356,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit
             return new Rectangle(rectLeft, rectTop, rectRight - rectLeft, rectBottom - rectTop);
         }
 
-        private Rectangle ReadXmlRectangle(XmlTextReader linksReader)
+        private Rectangle ReadXmlRectangle(XmlTextReader xmlReader)
         {
             int rectLeft = 0;
             int rectTop = 0;
@@ -364,21 +364,21 @@ namespace Microsoft.MobileDevices.MobilityToolKit
             int rectBottom = 0;
 
             // Attributes may come in any order here; any that are missing stay 0.
-            while (linksReader.MoveToNextAttribute())
+            while (xmlReader.MoveToNextAttribute())
             {
-                switch (linksReader.Name)
+                switch (xmlReader.Name)
                 {
                     case "left":
-                        rectLeft = Convert.ToInt32(linksReader.Value);
+                        rectLeft = Convert.ToInt32(xmlReader.Value);
                         break;
                     case "top":
-                        rectTop = Convert.ToInt32(linksReader.Value);
+                        rectTop = Convert.ToInt32(xmlReader.Value);
                         break;
                     case "right":
-                        rectRight = Convert.ToInt32(linksReader.Value);
+                        rectRight = Convert.ToInt32(xmlReader.Value);
                         break;
                     case "bottom":
-                        rectBottom = Convert.ToInt32(linksReader.Value);
+                        rectBottom = Convert.ToInt32(xmlReader.Value);
                         break;
                     default:
                         break;
@@ -386,7 +386,7 @@ namespace Microsoft.MobileDevices.MobilityToolKit
 
             }
             // Moves past the rect element so the frame loop sees the next node.
-            linksReader.Read();
+            xmlReader.Read();
 
             return new Rectangle(rectLeft, rectTop, rectRight - rectLeft, rectBottom - rectTop);
         }
@@ -576,9 +576,9 @@ namespace Microsoft.MobileDevices.MobilityToolKit
                 if (xmlCollection != null)
                 {
                     string framesString = new String(xmlCollection, 0, iCollectionSize - 1);
-                    System.IO.StringReader linksReader = new System.IO.StringReader(framesString);
+                    System.IO.StringReader framesStringReader = new System.IO.StringReader(framesString);
 
-                    XmlTextReader framesReader = new XmlTextReader(linksReader);
+                    XmlTextReader framesReader = new XmlTextReader(framesStringReader);
                     framesReader.XmlResolver = null;
                     ReadXmlFrames(framesReader, list_frames);
                 }
